@@ -18,6 +18,14 @@ namespace EVBERA
         private string  XMLFilename;
         private bool    XMLDocInit;
 
+        /// <summary>
+        /// Names for the NumberLevels parameter: eChild2 is a value two levels below the root.
+        /// </summary>
+        public static class XMLLevel
+        {
+            public const int eChild2 = 2;
+        }
+
         #region Constructor
 
         /// <summary>

@@ -1,7 +1,7 @@
 using Android.App;
 using Android.Views;
 using Android.Widget;
-using Konfiguration;
+using static de.norrilin.welsalor.Konfiguration;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -73,7 +73,7 @@ namespace de.norrilin.welsalor
                 {
                     AddFileClicked();
                 };
-                AddFileButton.SetImageResource(Konfiguration.Resource.Drawable.plus_128);
+                AddFileButton.SetImageResource(Resource.Drawable.plus_128);
                 AddFileButton.Background = null;
                 RelativeLayout.LayoutParams AddFileButtonParams = new RelativeLayout.LayoutParams(
                       ViewGroup.LayoutParams.WrapContent,
@@ -415,7 +415,7 @@ namespace de.norrilin.welsalor
             OperationalData.CheckoutModeCheckout = Mode;
             // The root layout is emptied before the views are added again, because a view that
             // still has a parent cannot be added a second time.
-            OperationalData.pMainActivity.SetContentView(Konfiguration.Resource.Layout.flist);
+            OperationalData.pMainActivity.SetContentView(Resource.Layout.flist);
 
             OperationalData.pRootLayout.SetBackgroundResource(0);
             OperationalData.pRootLayout.RemoveAllViews();
@@ -432,7 +432,7 @@ namespace de.norrilin.welsalor
             }
             if (Mode == 2)
             {
-                pUeberschriftText.Text = OperationalData.Sprache.Button_AddFile;
+                pUeberschriftText.Text = OperationalData.Sprache.Button_Add;
                 OperationalData.pRootLayout.AddView(AddFileButtonLayout, AddFileButtonLayoutParams);
             }
             if (Mode == 3)
@@ -443,7 +443,7 @@ namespace de.norrilin.welsalor
             OperationalData.pRootLayout.AddView(FileView, FileViewParams);
             OperationalData.pMainActivity.SetContentView(OperationalData.pRootLayout);
 
-            OperationalData.pRootLayout.SetBackgroundResource(Konfiguration.Resource.Drawable.hintergrund);
+            OperationalData.pRootLayout.SetBackgroundResource(Resource.Drawable.hintergrund);
 
             if (Mode == 0 || Mode == 1 || Mode == 3)
             {

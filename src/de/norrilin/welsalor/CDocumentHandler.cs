@@ -8,6 +8,7 @@ using Android.Webkit;
 using Android.Provider;
 using Android.Database;
 using Android.Net;
+using EVBERA;
 
 namespace de.norrilin.welsalor
 {

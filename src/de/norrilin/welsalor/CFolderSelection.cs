@@ -6,12 +6,10 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Com.Norrilin.Justasimplesync;
-using Com.Norrilin.Justasimplesync.Service;
 using Java.Lang;
 using Android.Graphics;
 using Android.Runtime;
-using JustASimpleSyncForNotesDiary;
+using EVBERA;
 
 namespace de.norrilin.welsalor
 {

@@ -832,7 +832,8 @@ namespace de.norrilin.welsalor
 					Konfiguration.OperationalData.SecretData.GlobalKey = pEditGlobalKey.Text;
 					Konfiguration.KonfigData.ScanIntervallProjects = ScanIntervall;
 					// In relay mode only MachineIdentifier is written. Otherwise only
-					// ServerAddress is written, and the other value keeps its stored content.
+					// ServerAddress and the port are written, and the other values keep their
+					// stored content.
 					if (CheckRelay.Checked)
 					{
 						Konfiguration.KonfigData.UseRelayService = true;
@@ -842,6 +843,7 @@ namespace de.norrilin.welsalor
 					{
 						Konfiguration.KonfigData.UseRelayService = false;
 						Konfiguration.KonfigData.ServerAddress = pEditServerAdresse.Text;
+						Konfiguration.KonfigData.ServerListenPort = ServerListenPort;
 					}
 					if (CheckImportPhotos.Checked)
 					{

@@ -194,8 +194,8 @@ namespace de.norrilin.welsalor
             // Kept for ButtonDeleteClicked, which runs later with no argument.
             Projektindex = Index;
 
-            // Sets the current page value to 4 while this screen is open.
-            Konfiguration.OperationalData.MenuSeite = 4;
+            // Sets the current page value to 5 while this screen is open.
+            Konfiguration.OperationalData.MenuSeite = 5;
             // infoLayout is set before the root layout is cleared and refilled. The root layout is
             // shown afterwards.
             Konfiguration.OperationalData.pMainActivity.SetContentView(Resource.Layout.infoLayout);

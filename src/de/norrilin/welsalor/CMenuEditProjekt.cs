@@ -25,9 +25,14 @@ namespace de.norrilin.welsalor
     {
         /// <summary>
         /// Slot in Konfiguration.KonfigData.Projekt and SecretData.UserPasswort that this screen
-        /// reads and writes. The save check counts slots from 1 to NumberProjects.
+        /// reads and writes.
         /// </summary>
         private int Projektindex;
+
+        /// <summary>
+        /// Request code of the folder chooser, answered in MainActivity.OnActivityResult
+        /// </summary>
+        public const int RequestCodeSearchFolder = 1;
         /// <summary>
         /// When true, the fields start empty and a successful save raises NumberProjects by one.
         /// </summary>
@@ -257,6 +262,7 @@ namespace de.norrilin.welsalor
                 pSearchFolderButton.Id = 9311;
                 pSearchFolderButton.SetImageResource(Resource.Drawable.GPSIcon);
                 pSearchFolderButton.Background = null;
+                pSearchFolderButton.Click += (e, i) => ButtonSearchFolderClicked();
                 SearchFolderButtonLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 SearchFolderButtonLayoutParams.AddRule(LayoutRules.AlignParentRight);
                 // Despite its name, this top margin comes from ScreenHeight (50 percent). The
@@ -427,6 +433,7 @@ namespace de.norrilin.welsalor
             pEditPasswort.Text = Konfiguration.OperationalData.SecretData.UserPasswort[Index];
             Konfiguration.OperationalData.pRootLayout.AddView(pRootpathText, RootpathTextParams);
             Konfiguration.OperationalData.pRootLayout.AddView(pEditRootpath, RootpathEditLayoutParams);
+            Konfiguration.OperationalData.pRootLayout.AddView(pSearchFolderButton, SearchFolderButtonLayoutParams);
             pEditRootpath.Text = Konfiguration.KonfigData.Projekt[Index].Rootpath;
             // Remembers the stored root path as it was on opening. ButtonSaveClicked compares
             // against it to decide whether the scan results for this project must be deleted. In
@@ -478,6 +485,15 @@ namespace de.norrilin.welsalor
                 }
                 FehlertextVisible = !FehlertextVisible;
             });
+        }
+
+        /// <summary>
+        /// Opens the system folder chooser. MainActivity.OnActivityResult hands the chosen folder
+        /// to SetRootpath.
+        /// </summary>
+        private void ButtonSearchFolderClicked()
+        {
+            Konfiguration.OperationalData.pMainActivity.StartActivityForResult(new Intent(Intent.ActionOpenDocumentTree), RequestCodeSearchFolder);
         }
 
         /// <summary>
@@ -705,10 +721,10 @@ namespace de.norrilin.welsalor
                     bool DuplicateProjektname = true;
                     if (Konfiguration.KonfigData.NumberProjects > 0)
                     {
-                        // Projects are numbered from 1 to NumberProjects. The current slot is
+                        // Projects are stored in slots 0 to NumberProjects - 1. The current slot is
                         // skipped, so keeping an unchanged name while editing is allowed. The
                         // comparison is exact and case-sensitive, on the trimmed name.
-                        for (int i = 1; i <= Konfiguration.KonfigData.NumberProjects; i++)
+                        for (int i = 0; i < Konfiguration.KonfigData.NumberProjects; i++)
                         {
                             if (i != Projektindex && Konfiguration.KonfigData.Projekt[i].Projektname == pEditProjektname.Text)
                             {

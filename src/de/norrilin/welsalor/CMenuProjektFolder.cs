@@ -11,6 +11,7 @@ namespace de.norrilin.welsalor
 	using System;
 	using System.IO;
 	using System.Threading;
+	using EVBERA;
 
 	/// <summary>
 	/// Screen for choosing which server folders of one project are kept on the device; it is built

@@ -2,11 +2,12 @@ using Android.Content;
 using Android.Net;
 using Android.OS;
 using Android.Provider;
-using Konfiguration;
+using static de.norrilin.welsalor.Konfiguration;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using EVBERA;
 
 namespace de.norrilin.welsalor
 {

@@ -6,6 +6,7 @@ using Android.Content.PM;
 using Android.OS;
 using System;
 using System.Linq;
+using EVBERA;
 
 namespace de.norrilin.welsalor
 {

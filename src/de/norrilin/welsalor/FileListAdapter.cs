@@ -16,7 +16,7 @@ namespace de.norrilin.welsalor
         private readonly Context _context;
 
         public FileListAdapter(Context context, IList<FileSystemInfo> fsi)
-            : base(context, Konfiguration.Resource.Layout.file_list_item, Android.Resource.Id.Text1, fsi)
+            : base(context, Resource.Layout.file_list_item, Android.Resource.Id.Text1, fsi)
         {
             _context = context;
         }
@@ -50,9 +50,9 @@ namespace de.norrilin.welsalor
             // inflated only once.
             if (convertView == null)
             {
-                v = Helpers.GetLayoutInflater(_context).Inflate(Konfiguration.Resource.Layout.file_list_item, parent, false);
-                var text = v.FindViewById<TextView>(Konfiguration.Resource.Id.list_item_text);
-                var image = v.FindViewById<ImageView>(Konfiguration.Resource.Id.list_item_image);
+                v = Helpers.GetLayoutInflater(_context).Inflate(Resource.Layout.file_list_item, parent, false);
+                var text = v.FindViewById<TextView>(Resource.Id.list_item_text);
+                var image = v.FindViewById<ImageView>(Resource.Id.list_item_image);
                 vh = new FileListRowViewHolder(text, image);
                 v.Tag = vh;
             }
@@ -61,7 +61,7 @@ namespace de.norrilin.welsalor
                 v = convertView;
                 vh = (FileListRowViewHolder)v.Tag;
             }
-            vh.Update(file.Name, file.FullName, (!file.IsDirectory()), file.IsDirectory() ? Konfiguration.Resource.Drawable.folder_icon : Konfiguration.Resource.Drawable.file_icon);
+            vh.Update(file.Name, file.FullName, (!file.IsDirectory()), file.IsDirectory() ? Resource.Drawable.folder_icon : Resource.Drawable.file_icon);
 
             return v;
         }

@@ -1,7 +1,6 @@
 using Android.Content.Res;
 using Android.Graphics;
 using de.norrilin.welsalor;
-using Com.Norrilin.Justasimplesync.Service;
 using Android.Util;
 using Android.Widget;
 using Java.Lang;

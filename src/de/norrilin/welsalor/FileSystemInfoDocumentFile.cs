@@ -4,8 +4,8 @@ using System.IO;
 namespace de.norrilin.welsalor
 {
     /// <summary>
-    /// A listing entry that carries only a name. FullName and Exists stay as the base class gives
-    /// them.
+    /// A listing entry that carries only a name. FullName stays as the base class gives it, and
+    /// Exists is false, as there is no path to look at.
     /// </summary>
     public class FileSystemInfoDocumentFile: FileSystemInfo
     {
@@ -14,6 +14,14 @@ namespace de.norrilin.welsalor
             get
             {
                 return FileName;
+            }
+        }
+
+        public override bool Exists
+        {
+            get
+            {
+                return false;
             }
         }
 

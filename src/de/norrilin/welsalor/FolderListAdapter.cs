@@ -3,8 +3,6 @@ using System.Linq;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Com.Norrilin.Justasimplesync.Service;
-using JustASimpleSyncForNotesDiary;
 
 namespace de.norrilin.welsalor
 {

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Com.Norrilin.Justasimplesync.Service;
 using static Android.Provider.DocumentsContract;
 using static Java.Net.Proxy;
 

@@ -7,8 +7,8 @@ using Android.OS;
 using Android.Provider;
 using AndroidX.Core.Content;
 using AndroidX.Work;
-using Com.Norrilin.Justasimplesync.Service;
 using static Android.Provider.Settings;
+using EVBERA;
 
 namespace de.norrilin.welsalor
 {
@@ -377,7 +377,7 @@ namespace de.norrilin.welsalor
             KonfigData.ImportPhotos = true;
             KonfigData.ProvidePhotos = true;
 
-            KonfigData.ServerLicenseEnum = LicenseMode.Invalid;
+            KonfigData.ServerLicenseEnum = (int)CNetwork.LicensingModel.Invalid;
 
             OperationalData.SecretData.GlobalKey = "xxx";
             for(int i=0; i<MaxAnzahlProjekte; i++)

@@ -15,7 +15,6 @@ using AndroidX.Core.Content;
 using AndroidX.Core.App;
 using ZXing;
 using System.Net.NetworkInformation;
-using System.Diagnostics;
 using Android.Widget;
 using Android.Graphics.Drawables;
 using AndroidX.Work;
@@ -1073,6 +1072,10 @@ namespace de.norrilin.welsalor
                     Konfiguration.SaveData();
                     Konfiguration.CheckAdditionalRequests();
                 }
+            }
+            else if (requestCode == CMenuEditProjekt.RequestCodeSearchFolder && resultCode == Android.App.Result.Ok)
+            {
+                Konfiguration.OperationalData.MenuEditProjekt.SetRootpath(data.Data.Path);
             }
             Konfiguration.OperationalData.MainActivityBlockStartService = false;
         }
