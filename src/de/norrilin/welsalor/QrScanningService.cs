@@ -1,15 +1,18 @@
 using System.Threading.Tasks;
+using ZXing.Mobile;
 
 namespace de.norrilin.welsalor
 {
     /// <summary>
-    /// QR-Code Scanner (placeholder until the scanner lands: every scan is cancelled)
+    /// Liest einen QR-Code mit der Kamera; null wenn der Scan abgebrochen wurde
     /// </summary>
     public class QrScanningService
     {
-        public Task<string> ScanAsync()
+        public async Task<string> ScanAsync()
         {
-            return Task.FromResult<string>(null);
+            MobileBarcodeScanner Scanner = new MobileBarcodeScanner();
+            ZXing.Result Ergebnis = await Scanner.Scan();
+            return Ergebnis?.Text;
         }
     }
 }
