@@ -311,7 +311,7 @@ namespace StandIn.Device
             {
                 IReadOnlyList<View> rows = list.Rows;
                 for (int i = 0; i < rows.Count; i++)
-                    lines.Add("row " + i + ": " + string.Join("  ", Walk(rows[i], null, 0).Select(f => Token(f.View)).Where(t => t != null)));
+                    lines.Add("row " + i + ": " + string.Join("  ", Walk(rows[i], null, 0).Select(f => Token(f.View) is string t ? t + Tint(f.View) : null).Where(t => t != null)));
                 return;
             }
             if (v is ViewGroup g)
@@ -339,8 +339,15 @@ namespace StandIn.Device
                 v is ImageButton b ? "[" + (Drawable(b) ?? "image") + "]" :
                 v is ImageView i && Drawable(i) != null ? "(" + Drawable(i) + ")" : null;
             if (shown == null) return null;
+            if (!v.Enabled) shown += " (disabled)";
             return id == null ? shown : id + " " + shown;
         }
+
+        /// <summary>" {#RRGGBB}" of a row text drawn in a colour other than white or black (a row's
+        /// marking), else "".</summary>
+        static string Tint(View v) =>
+            v is TextView t && t.TextColor != Android.Graphics.Color.White.ToArgb() && t.TextColor != Android.Graphics.Color.Black.ToArgb()
+                ? " {#" + (t.TextColor & 0xFFFFFF).ToString("X6") + "}" : "";
 
         /// <summary>"#name" of an app resource id, "#9001" of an id set in code, else null.</summary>
         static string IdName(int id)

@@ -293,7 +293,7 @@ namespace de.norrilin.welsalor
                 {
                     // The folder that was opened becomes the import target for AddFileClicked and
                     // the place the list returns to after an action.
-                    CurrentFolderInfo = file;
+                    CurrentFolderInfo = new DirectoryInfo(file.FullName);
                     RefreshFilesList(file.FullName);
                 }
             }
@@ -302,7 +302,7 @@ namespace de.norrilin.welsalor
             {
                 if (!file.IsFile())
                 {
-                    CurrentFolderInfo = file;
+                    CurrentFolderInfo = new DirectoryInfo(file.FullName);
                     RefreshFilesList(file.FullName);
                 }
             }
@@ -388,7 +388,7 @@ namespace de.norrilin.welsalor
         private void AddFileClicked()
         {
             string SourceFilename = AddFileSourceFullPath;
-            string DestinationFilename = string.Format("{0:s}/{1:s}", CurrentFolderInfo?.ToString(), AddFileSourceFileName);
+            string DestinationFilename = string.Format("{0:s}/{1:s}", CurrentFolderInfo?.FullName, AddFileSourceFileName);
 
             System.IO.File.Copy(SourceFilename, DestinationFilename);
 

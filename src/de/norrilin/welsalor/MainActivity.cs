@@ -97,8 +97,8 @@ namespace de.norrilin.welsalor
             // GetPermissionCallback and LogOutput reach the activity through this static field.
             Konfiguration.OperationalData.pMainActivity = this;
             Konfiguration.OneTimeInit();
-            Konfiguration.InitData(this.ApplicationContext);
             Konfiguration.SetPath(this.ApplicationContext);
+            Konfiguration.InitData(this.ApplicationContext);
             // Path setup and restoring saved data need storage access. Without the permissions,
             // defaults are loaded instead, and the real data is restored later in
             // GetPermissionCallback or OnRequestPermissionsResult.
