@@ -6,7 +6,8 @@
 //   Settings (set before Start):   PackageName, Locale ("en_US"), Sdk (33), BatteryLevel (100),
 //                                  DisplayWidth/DisplayHeight (1080x2000), Model ("Stand-in phone")
 //   Start(home)                    the phone's storage is folder `home`; loads the permission store
-//                                  and MediaStore rows kept there; the calling thread is the UI thread
+//                                  and MediaStore rows kept there; the calling thread is the UI thread;
+//                                  the .NET culture becomes the Locale's
 //   Reset()                        forgets all process-wide state (WorkManager, AppCenter, queue, ...)
 //   IsGranted(p) / SetGranted(p,b) permission store (file <home>/.phone/permissions)
 //   Post(a) / RunUntilIdle(ms)     UI queue: RunOnUiThread posts, RunUntilIdle runs it (optionally
@@ -104,9 +105,12 @@ namespace Android.StandIn
             Android.Content.Context.ResetReceivers();
         }
 
-        /// <summary>Makes `home` the phone's storage; the calling thread becomes the UI thread.</summary>
+        /// <summary>Makes `home` the phone's storage; the calling thread becomes the UI thread. The
+        /// app's .NET culture follows the phone's Locale, as the runtime on a phone sets it.</summary>
         public static void Start(string home)
         {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture =
+                new System.Globalization.CultureInfo(Locale.Replace('_', '-'));
             Home = Path.GetFullPath(home);
             Directory.CreateDirectory(Path.Combine(Home, ".phone"));
             uiThread = Thread.CurrentThread;

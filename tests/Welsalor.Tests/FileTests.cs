@@ -20,20 +20,11 @@ namespace Welsalor.Tests
             try { Directory.Delete(Home, true); } catch (IOException) { }
         }
 
-        private Device Boot() => new Device(new DeviceOptions { Home = Home }, TextWriter.Null);
-
         /// <summary>First start with every permission, the QR code of project Demo, and its files.</summary>
         private Device Phone()
         {
-            Device device = Boot();
-            device.Start();
-            string screen = device.Execute("dialog OK");
-            while (screen.Contains("system dialog: Allow access"))
-                screen = device.Execute("dialog Allow");
-            device.Execute("dialog Allow");
-            device.Execute("tap QR code");
-            device.Execute("camera K1;R9;Demo;anna;pw;");
-            device.Execute("dialog OK");
+            Device device = User.Install(Home);
+            User.ScanQR(device, "K1;R9;Demo;anna;pw;");
             device.Execute("tap Back");
             Assert.Contains("Checkout", device.Execute("tap Back"));
             Directory.CreateDirectory(Path.Combine(Project, "docs"));
@@ -75,8 +66,7 @@ namespace Welsalor.Tests
             device.Quit();
             File.WriteAllText(Copy, "changed");
 
-            device = Boot();
-            device.Start();
+            device = User.Restart(Home);
             Assert.Contains("dialog: File currently not checked out!", Open(device, "Checkin", "Demo", "a.txt"));
             device.Execute("dialog OK");
             device.Execute("tap docs");

@@ -17,19 +17,7 @@ namespace Welsalor.Tests
             try { Directory.Delete(Home, true); } catch (IOException) { }
         }
 
-        private Device Boot(string locale = "en_US") =>
-            new Device(new DeviceOptions { Home = Home, Locale = locale }, TextWriter.Null);
-
-        /// <summary>Starts the app on a fresh phone and allows every prompt; returns the last screen.</summary>
-        private static string FirstStart(Device device)
-        {
-            device.Start();
-            string screen = device.Execute("dialog OK");
-            while (screen.Contains("system dialog: Allow access"))
-                screen = device.Execute("dialog Allow");
-            Assert.Contains("system dialog: Let app always run in background?", screen);
-            return device.Execute("dialog Allow");
-        }
+        private Device Boot() => new Device(new DeviceOptions { Home = Home }, TextWriter.Null);
 
         [Fact]
         public void FirstStartAsksForPermissionsThenShowsTheMenu()
@@ -69,9 +57,7 @@ namespace Welsalor.Tests
         [Fact]
         public void SecondStartAsksNothing()
         {
-            Device first = Boot();
-            FirstStart(first);
-            first.Quit();
+            User.Install(Home).Quit();
 
             string screen = Boot().Start();
 
@@ -84,7 +70,7 @@ namespace Welsalor.Tests
         [InlineData("en_US", "Menu", "Common", "Projects", "Back")]
         public void LocalePicksTheLanguage(string locale, string title, string common, string projects, string back)
         {
-            string screen = FirstStart(Boot(locale));
+            string screen = User.Install(Home, locale).Execute("screen");
 
             Assert.Contains("  " + title + "\n", screen.Replace("\r", ""));
             Assert.Contains("]  " + common, screen);
@@ -95,8 +81,7 @@ namespace Welsalor.Tests
         [Fact]
         public void BackOnTheMenuTriesTheMainScreenAndQuitEndsCleanly()
         {
-            Device device = Boot();
-            FirstStart(device);
+            Device device = User.Install(Home);
 
             Assert.Contains("QR code", device.Execute("tap Back"));
             Assert.Equal(1, Konfiguration.OperationalData.MenuSeite);

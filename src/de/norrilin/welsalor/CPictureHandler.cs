@@ -163,7 +163,7 @@ namespace de.norrilin.welsalor
         public string GetFullFilename(int Index)
         {
             string FullFilename = "";
-            if (Index <= DocumentList.Count)
+            if (Index < DocumentList.Count)
             {
                 DocumentData templateData = DocumentList.ElementAt(Index);
                 FullFilename = templateData.FullFilename;

@@ -187,7 +187,7 @@ namespace de.norrilin.welsalor
                                     do
                                     {
                                         Foldername = String.Format("Folder{0:0}", IndexFolder + 1);
-                                        XMLFoldername = ServerXML.GetStringValue(2, "Foldername", "Scanresult", Foldername, "", "", "");
+                                        XMLFoldername = ClientXML.GetStringValue(2, "Foldername", "Scanresult", Foldername, "", "", "");
                                         if (XMLFoldername.Length > 0)
                                         {
                                             if (XMLFoldername.StartsWith("Smartphone/") && (!XMLFoldername.StartsWith(ClientPhotoFolder)))
@@ -197,7 +197,7 @@ namespace de.norrilin.welsalor
                                                 do
                                                 {
                                                     Filename = String.Format("File{0:0}", IndexFile + 1);
-                                                    String XMLFilename = ServerXML.GetStringValue(3, "Filename", "Scanresult", Foldername, Filename, "", "");
+                                                    String XMLFilename = ClientXML.GetStringValue(3, "Filename", "Scanresult", Foldername, Filename, "", "");
                                                     if (XMLFilename.Length > 0)
                                                     {
                                                         Number = Number + 1;
@@ -228,7 +228,7 @@ namespace de.norrilin.welsalor
                                         do
                                         {
                                             Foldername = String.Format("Folder{0:0}", IndexFolder + 1);
-                                            XMLFoldername = ServerXML.GetStringValue(2, "Foldername", "Scanresult", Foldername, "", "", "");
+                                            XMLFoldername = ClientXML.GetStringValue(2, "Foldername", "Scanresult", Foldername, "", "", "");
                                             if (XMLFoldername.Length > 0)
                                             {
                                                 if (XMLFoldername.StartsWith("Smartphone/") && (!XMLFoldername.StartsWith(ClientPhotoFolder)))
@@ -238,7 +238,7 @@ namespace de.norrilin.welsalor
                                                     do
                                                     {
                                                         Filename = String.Format("File{0:0}", IndexFile + 1);
-                                                        String XMLFilename = ServerXML.GetStringValue(3, "Filename", "Scanresult", Foldername, Filename, "", "");
+                                                        String XMLFilename = ClientXML.GetStringValue(3, "Filename", "Scanresult", Foldername, Filename, "", "");
                                                         if (XMLFilename.Length > 0)
                                                         {
                                                             Filenames[FilenamesIndex] = XMLFilename;
@@ -262,7 +262,7 @@ namespace de.norrilin.welsalor
                                     }
                                 }
 
-                                if (Number > 0)
+                                if ((Number > 0) || (Konfiguration.OperationalData.PictureHandler.GetCount() > 0))
                                 {
                                     String NewFilename = "";
                                     String ExistFullname = "";
@@ -281,10 +281,10 @@ namespace de.norrilin.welsalor
                                     Existcount = Konfiguration.OperationalData.PictureHandler.GetCount();
                                     if (Existcount > 0)
                                     {
-                                        for (int ExistIndex = 0; ExistIndex < Existcount; ExistIndex++)
+                                        for (int ExistIndex = Existcount - 1; ExistIndex >= 0; ExistIndex--)
                                         {
                                             NewFilename = Konfiguration.OperationalData.PictureHandler.GetFullFilename(ExistIndex);
-                                            if (NewFilename.Length > 0)
+                                            if (NewFilename.StartsWith(Konfiguration.OperationalData.StorageDirectoryProjects + "/" + Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname + "/"))
                                             {
                                                 ExistFound = false;
                                                 for (int Index = 0; Index < Number; Index++)
@@ -297,7 +297,7 @@ namespace de.norrilin.welsalor
                                                 }
                                                 if (!ExistFound)
                                                 {
-                                                    Konfiguration.OperationalData.PictureHandler.Delete(NewFilename, Filenames[ExistIndex]);
+                                                    Konfiguration.OperationalData.PictureHandler.Delete(NewFilename, System.IO.Path.GetFileName(NewFilename));
                                                 }
                                             }
                                         }
@@ -450,7 +450,7 @@ namespace de.norrilin.welsalor
                                             FileInStream.Close();
 
                                             Java.Util.Date TakenTimestamp = new Java.Util.Date(Convert.ToInt64(Timestamp));
-                                            DateTime dateParsed1 = DateTime.Parse(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp));
+                                            DateTime dateParsed1 = DateTime.ParseExact(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                                             System.IO.File.SetCreationTime(LoadFilenameStr, dateParsed1);
                                             System.IO.File.SetLastWriteTime(LoadFilenameStr, dateParsed1);
                                             System.IO.File.SetLastAccessTime(LoadFilenameStr, dateParsed1);
@@ -540,7 +540,7 @@ namespace de.norrilin.welsalor
                                                 FileInStream.Close();
 
                                                 Java.Util.Date TakenTimestamp = new Java.Util.Date(Convert.ToInt64(Timestamp));
-                                                DateTime dateParsed1 = DateTime.Parse(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp));
+                                                DateTime dateParsed1 = DateTime.ParseExact(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                                                 System.IO.File.SetCreationTime(LoadFilenameStr, dateParsed1);
                                                 System.IO.File.SetLastWriteTime(LoadFilenameStr, dateParsed1);
                                                 System.IO.File.SetLastAccessTime(LoadFilenameStr, dateParsed1);
@@ -1006,7 +1006,10 @@ namespace de.norrilin.welsalor
             if (FolderFound == true)
             {
                 Erfolg = ScanFilesFromFolder(folder);
-                LastFolderSkipped = false;
+                if (Fileindex > 1)
+                {
+                    LastFolderSkipped = false;
+                }
             }
             else
             {
@@ -2203,7 +2206,7 @@ namespace de.norrilin.welsalor
 
             bool FolderLevelFound = false;
             int Index = 0;
-            int LastIndex = 1;
+            int LastIndex = -1;
             do
             {
                 Index = Pfadname.IndexOf("/", LastIndex + 1);
@@ -2217,7 +2220,7 @@ namespace de.norrilin.welsalor
                 }
             } while (FolderLevelFound == false);
 
-            if (LastIndex > 1)
+            if (LastIndex > 0)
             {
                 UplevelFolder = Pfadname.Substring(0, LastIndex);
             }

@@ -18,14 +18,16 @@ namespace de.norrilin.welsalor
         {
             // Configuration is loaded before anything else because the language, notification and
             // work-manager steps below all read Konfiguration.
-            Konfiguration.InitData(this.ApplicationContext);
             Konfiguration.SetPath(this.ApplicationContext);
+            Konfiguration.InitData(this.ApplicationContext);
             // Stored settings are restored only when permissions are granted; otherwise defaults
             // are used so the later steps still have values.
             if (Konfiguration.CheckPermissions(this))
             {
                 Konfiguration.GeneratePath();
                 Konfiguration.RestoreData();
+                // A sync cut off by the restart left its Running.bin lock behind; as in StartService
+                System.IO.File.Delete(Konfiguration.OperationalData.StorageDirectoryPath + "Running.bin");
             }
             else
             {

@@ -70,7 +70,9 @@ namespace de.norrilin.welsalor
             if (!Projekt.SyncProject(ref NoNetwork, ref DataChanged, ApplicationContext, true))
             {
                 Projekt.FehlerSync(NoNetwork);
-                if (!Konfiguration.OperationalData.ErrorSyncNotificationRaised && Konfiguration.OperationalData.Notification != null)
+                // Kein Fehler, wenn ein anderes Gerät gerade synchronisiert (wie FehlerSync) oder der Dienst stoppt
+                bool KeinFehler = Konfiguration.KonfigData.Projekt[Index].ParallelSync || Konfiguration.KonfigData.Projekt[Index].NoMoreClients || Konfiguration.OperationalData.TerminateNetwork;
+                if (!KeinFehler && !Konfiguration.OperationalData.ErrorSyncNotificationRaised && Konfiguration.OperationalData.Notification != null)
                 {
                     Konfiguration.OperationalData.Notification.Notify(Konfiguration.OperationalData.Sprache.Error_SyncFailed + ": " + Konfiguration.KonfigData.Projekt[Index].Projektname);
                     Konfiguration.OperationalData.ErrorSyncNotificationRaised = true;
