@@ -87,6 +87,7 @@ namespace Welsalor.Tests
 
             Assert.Contains("file picker open", device.Execute("tap Add"));
             device.Execute("pick " + source);
+            Assert.False(Konfiguration.OperationalData.ServiceAktiv, "no service restart on a file screen");
             Open(device, "Demo", "docs");
             string screen = device.Execute("tap Add 1");
 

@@ -26,6 +26,7 @@ namespace Welsalor.Tests
             Device device = User.Install(Home);
             device.Execute("tap QR code");
             Assert.DoesNotContain("dialog:", device.Execute("back"));
+            Assert.False(Konfiguration.OperationalData.QRScannerActive);
             device.Execute("tap QR code");
             Assert.Contains("dialog: Failed to scan the QR code", device.Execute("camera K1;R9;Demo;anna;pw"));
             device.Execute("dialog OK");

@@ -224,6 +224,8 @@ namespace de.norrilin.welsalor
             {
                 QrScanningService qrScanningService = new QrScanningService();
                 var result = await qrScanningService.ScanAsync();
+                // The scanner is back and OnResume has run, so the flag is cleared whatever the result.
+                Konfiguration.OperationalData.QRScannerActive = false;
                 if (result != null)
                 {
                     string QRData = result;
@@ -354,8 +356,7 @@ namespace de.norrilin.welsalor
                         {
                             var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
                             alert.SetTitle(Konfiguration.OperationalData.Sprache.Menu_QRCodeScanned);
-                            // Only confirming the success dialog clears QRScannerActive and opens
-                            // the projects page. The failure dialog leaves QRScannerActive set.
+                            // Confirming the success dialog opens the projects page.
                             alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (ees, ess) => { Konfiguration.OperationalData.Menu.StartQRScannerCallback(); });
                             alert.Show();
                         });
@@ -395,8 +396,8 @@ namespace de.norrilin.welsalor
           // ----------------------------------------------------------------------------------------------------------------
         private void ButtonScanQRClicked()
         {
-            // The flag is set before the scan starts, and it is cleared only by
-            // StartQRScannerCallback.
+            // The flag is set before the scan starts, and it is cleared once the scanner has
+            // returned.
             Konfiguration.OperationalData.QRScannerActive = true;
             StartQRScanner();
         } // ButtonScanQRClicked

@@ -670,11 +670,11 @@ namespace de.norrilin.welsalor
 			    if (!Konfiguration.OperationalData.MenuProjektFolder.IsPrepared()) { Konfiguration.OperationalData.MenuProjektFolder.Prepare(); }
 
                 Konfiguration.CheckAdditionalRequests();
-                // The service auto-starts only when the configuration and project are valid and
-                // the service is enabled. MainActivityBlockStartService holds this back while an
-                // outside request, such as battery optimization, is open. OnActivityResult clears
-                // it.
-                if (Konfiguration.IsKonfigValid() && Konfiguration.IsProjectValid() && Konfiguration.KonfigData.ServiceEnabled && !Konfiguration.OperationalData.MainActivityBlockStartService) { this.StartService(); }
+                // The service auto-starts only on the main screen, when the configuration and
+                // project are valid and the service is enabled. MainActivityBlockStartService holds
+                // this back while an outside request, such as battery optimization, is open.
+                // OnActivityResult clears it.
+                if (Konfiguration.OperationalData.MenuSeite == 0 && Konfiguration.IsKonfigValid() && Konfiguration.IsProjectValid() && Konfiguration.KonfigData.ServiceEnabled && !Konfiguration.OperationalData.MainActivityBlockStartService) { this.StartService(); }
             }
         }
 
