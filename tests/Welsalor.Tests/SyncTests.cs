@@ -189,8 +189,8 @@ namespace Welsalor.Tests
             Do("work");
             Assert.False(File.Exists(OnPhone("docs/late.txt")));
 
-            string screen = Do("tap #9003");
-            Assert.Contains("#9002 Service running!", screen);
+            Do("tap #9003");
+            string screen = User.Until(Phone, "#9002 Service running!");
             Assert.Contains("[ic_done_black_24dp]", screen);
             Do("work");
             Assert.True(File.Exists(OnPhone("docs/late.txt")));
