@@ -22,11 +22,11 @@ namespace AndroidX.Core.App
 {
     public class ActivityCompat : AndroidX.Core.Content.ContextCompat
     {
-        /// <summary>Granted permissions answer at once; otherwise the system prompt (Allow / Deny)
-        /// is shown and its answer reaches OnRequestPermissionsResult.</summary>
+        /// <summary>Granted permissions and those this SDK level lacks (refused) answer at once;
+        /// otherwise the system prompt (Allow / Deny) is shown and its answer reaches OnRequestPermissionsResult.</summary>
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
         {
-            string[] missing = permissions.Where(p => !Phone.IsGranted(p)).ToArray();
+            string[] missing = permissions.Where(p => !Phone.IsGranted(p) && Phone.Exists(p)).ToArray();
             Android.Content.PM.Permission[] Results() => permissions.Select(p => Phone.IsGranted(p) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied).ToArray();
             if (missing.Length == 0)
             {

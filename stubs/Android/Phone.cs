@@ -9,7 +9,8 @@
 //                                  and MediaStore rows kept there; the calling thread is the UI thread;
 //                                  the .NET culture becomes the Locale's
 //   Reset()                        forgets all process-wide state (WorkManager, AppCenter, queue, ...)
-//   IsGranted(p) / SetGranted(p,b) permission store (file <home>/.phone/permissions)
+//   IsGranted(p) / SetGranted(p,b) permission store (file <home>/.phone/permissions); a permission
+//                                  that this SDK level lacks (Exists(p)) is never granted
 //   Post(a) / RunUntilIdle(ms)     UI queue: RunOnUiThread posts, RunUntilIdle runs it (optionally
 //                                  waiting until nothing is posted for ms), returns actions run
 //   Launch(type)                   creates an activity, runs OnCreate, OnResume; returns it
@@ -125,7 +126,10 @@ namespace Android.StandIn
 
         // ---- permissions ----
 
-        public static bool IsGranted(string permission) { lock (gate) return granted.Contains(permission); }
+        /// <summary>Whether the permission exists at this SDK level (FOREGROUND_SERVICE came with API 28).</summary>
+        public static bool Exists(string permission) => permission != "android.permission.FOREGROUND_SERVICE" || Sdk >= 28;
+
+        public static bool IsGranted(string permission) { lock (gate) return Exists(permission) && granted.Contains(permission); }
 
         public static void SetGranted(string permission, bool isGranted)
         {

@@ -58,6 +58,16 @@ namespace Welsalor.Tests
         }
 
         [Fact]
+        public void CheckoutOfAFileBesideTheProjectsCopiesItIntoJASC()
+        {
+            Device device = Phone();
+            File.WriteAllText(Path.Combine(Project, "..", "root.txt"), "root");
+
+            Assert.Contains("dialog: File checked out: root.txt", Open(device, "Checkout", "root.txt"));
+            Assert.Equal("root", File.ReadAllText(Path.Combine(Home, "Download", "JASC", "root.txt")));
+        }
+
+        [Fact]
         public void CheckinAfterARestartWritesTheCopyBackAndRefusesAFileNotCheckedOut()
         {
             Device device = Phone();

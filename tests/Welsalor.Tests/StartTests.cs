@@ -65,6 +65,17 @@ namespace Welsalor.Tests
             Assert.Contains("QR code", screen);
         }
 
+        [Fact]
+        public void BelowApi28NoForegroundServicePermissionIsAskedForOrNeeded()
+        {
+            User.Install(Home, sdk: 26).Quit();
+
+            string screen = new Device(new DeviceOptions { Home = Home, Sdk = 26 }, TextWriter.Null).Start();
+
+            Assert.DoesNotContain("dialog:", screen);
+            Assert.Contains("QR code", screen);
+        }
+
         [Theory]
         [InlineData("de_DE", "Menü", "Allgemein", "Projekte", "Zurück")]
         [InlineData("en_US", "Menu", "Common", "Projects", "Back")]

@@ -10,9 +10,9 @@ namespace Welsalor.Tests
     internal static class User
     {
         /// <summary>Starts the app on a fresh phone and allows every prompt; the menu is shown.</summary>
-        public static Device Install(string home, string locale = "en_US")
+        public static Device Install(string home, string locale = "en_US", int sdk = 33)
         {
-            Device device = new Device(new DeviceOptions { Home = home, Locale = locale }, TextWriter.Null);
+            Device device = new Device(new DeviceOptions { Home = home, Locale = locale, Sdk = sdk }, TextWriter.Null);
             device.Start();
             string screen = device.Execute("dialog OK");
             while (screen.Contains("system dialog: Allow access"))

@@ -314,12 +314,12 @@ namespace de.norrilin.welsalor
                     {
                         // A URI that no longer resolves throws here and is caught, leaving the
                         // project file and the list unchanged.
-                        System.IO.Stream? InputStream = AppContext.ContentResolver.OpenInputStream(DocumentUri);
+                        using System.IO.Stream? InputStream = AppContext.ContentResolver.OpenInputStream(DocumentUri);
                         if (InputStream != null)
                         {
                             // FileMode.Create truncates the project file before any bytes are
                             // copied. A failed read leaves it partly written.
-                            System.IO.Stream? FileStream = System.IO.File.Open(FullFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                            using System.IO.Stream? FileStream = System.IO.File.Open(FullFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                             if (FileStream != null)
                             {
                                 BinaryWriter? OutputStream = new BinaryWriter(FileStream);
@@ -461,8 +461,8 @@ namespace de.norrilin.welsalor
                     int ProjectRootPathLength = Konfiguration.OperationalData.StorageDirectoryProjects.Length;
                     // Takes the folder between the project root and the file name. Example: root
                     // "/p" (length 2) and file "/p/a/b.txt" with name "b.txt" give Substring(3,
-                    // 10-3-6) = "a". A file directly in the root gives length -1 and throws.
-                    string Path = FullFilename.Substring(ProjectRootPathLength + 1, (FullFilename.Length - (ProjectRootPathLength + 1)) - ((Filename.Length + 1)));
+                    // 10-3-6) = "a". A file directly in the root gives length 0, an empty folder.
+                    string Path = FullFilename.Substring(ProjectRootPathLength + 1, Math.Max(0, (FullFilename.Length - (ProjectRootPathLength + 1)) - ((Filename.Length + 1))));
                     values.Put("relative_path", "Download/JASC/" + Path);
 
 
@@ -471,7 +471,7 @@ namespace de.norrilin.welsalor
                         // Insert may return null, for example when the entry already exists;
                         // OpenOutputStream then throws and checkout fails.
                         DocumentUri = resolver.Insert(MediaStore.Downloads.ExternalContentUri, values);
-                        System.IO.Stream? FileStream = System.IO.File.Open(FullFilename, System.IO.FileMode.Open);
+                        using System.IO.Stream? FileStream = System.IO.File.Open(FullFilename, System.IO.FileMode.Open);
                         if (FileStream != null)
                         {
                             System.IO.Stream? OutputStream = resolver.OpenOutputStream(DocumentUri);

@@ -385,10 +385,10 @@ namespace de.norrilin.welsalor
 
                         Uril = contentResolver.Insert(MediaStore.Downloads.ExternalContentUri, values);
 
-                        Stream readStream = System.IO.File.Open(FullFilename, FileMode.Open);
+                        using Stream readStream = System.IO.File.Open(FullFilename, FileMode.Open);
                         if (readStream != null)
                         {
-                            Stream writeStream = contentResolver.OpenOutputStream(Uril);
+                            using Stream writeStream = contentResolver.OpenOutputStream(Uril);
 
                             if (writeStream != null)
                             {

@@ -461,6 +461,7 @@ namespace de.norrilin.welsalor
                             }
                         }
                     }
+                    Cur.Close();
 
                     if ((Konfiguration.KonfigData.ServerLicenseEnum == (int)CNetwork.LicensingModel.Pro) || (Konfiguration.KonfigData.ServerLicenseEnum == (int)CNetwork.LicensingModel.Advanced))
                     {
@@ -551,6 +552,7 @@ namespace de.norrilin.welsalor
                                 }
                             }
                         }
+                        Cur.Close();
                     }
 
                     //Delete missing photos in cam roll
@@ -1448,6 +1450,10 @@ namespace de.norrilin.welsalor
                     {
                         System.Threading.Thread.Sleep(50);
                     } while (Konfiguration.OperationalData.KeepAliveTerminated == false);
+                }
+                else
+                {
+                    NoNetwork = true;
                 }
             }
 

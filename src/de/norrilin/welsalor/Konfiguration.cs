@@ -52,6 +52,22 @@ namespace de.norrilin.welsalor
         static CXML XMLBuffer;
 
         /// <summary>
+        /// Lässt beim Lesen von Config01.bin und Running.bin nur die gespeicherten Typen zu
+        /// </summary>
+        private sealed class KonfigBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = typeof(Konfig).Assembly.GetType(typeName);
+                if ((type != typeof(Konfig)) && (type != typeof(StructProjekt)) && (type != typeof(StructProjekt[])) && (type != typeof(CRunningData)))
+                {
+                    throw new System.Runtime.Serialization.SerializationException(typeName);
+                }
+                return type;
+            }
+        }
+
+        /// <summary>
         /// Setzt alle Verzeichnispfade
         /// </summary>
         public static void SetPath(Context context)
@@ -111,7 +127,7 @@ namespace de.norrilin.welsalor
                 if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted) allow = false;
                 if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted) allow = false;
                 if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.Camera) != Android.Content.PM.Permission.Granted) allow = false;
-                if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted) allow = false;
+                if (allow && ((int)Build.VERSION.SdkInt >= 28) && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted) allow = false;
 
                 ret = allow;
             }
@@ -440,7 +456,7 @@ namespace de.norrilin.welsalor
                 Stream stream = File.Open(OperationalData.StorageDirectoryPath + "Config01.bin", FileMode.Open);
                 if (stream != null)
                 {
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter { Binder = new KonfigBinder() };
                     if (bf != null)
                     {
                         try
@@ -690,7 +706,7 @@ namespace de.norrilin.welsalor
 
                 if (stream != null)
                 {
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter { Binder = new KonfigBinder() };
                     if (bf != null)
                     {
                         try

@@ -557,7 +557,7 @@ namespace de.norrilin.welsalor
                 ActivityCompat.RequestPermissions(Konfiguration.OperationalData.pMainActivity, new string[] { Android.Manifest.Permission.Camera }, PermissionRequest_Camera);
                 return;
             }
-            if (ContextCompat.CheckSelfPermission(Konfiguration.OperationalData.pMainActivity, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted)
+            if (((int)Build.VERSION.SdkInt >= 28) && ContextCompat.CheckSelfPermission(Konfiguration.OperationalData.pMainActivity, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted)
             {
                 ActivityCompat.RequestPermissions(Konfiguration.OperationalData.pMainActivity, new string[] { Android.Manifest.Permission.ForegroundService }, PermissionRequest_ForegroundService);
                 return;

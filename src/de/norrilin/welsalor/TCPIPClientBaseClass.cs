@@ -40,8 +40,8 @@ namespace de.norrilin.welsalor
 
 		private void Init()
 		{
-			// Runs only once per client, so a failed Connect leaves the same TcpClient for the
-			// next try.
+			// Runs once per TcpClient; Close, also after a failed Connect, makes the next Connect
+			// build a new one.
 			if (!IsClientInit)
 			{
 				Client = new TcpClient();
@@ -91,6 +91,7 @@ namespace de.norrilin.welsalor
 				{
 					Fehlercode = se.ErrorCode;
 					IsConnected = false;
+					Close();
 				}
 			}
 			return IsConnected;
@@ -112,13 +113,14 @@ namespace de.norrilin.welsalor
 			{
 				Fehlercode = se.ErrorCode;
 				IsConnected = false;
+				Close();
 			}
 			return erg;
 		}
 
 		public void Close()
 		{
-			if (IsConnected)
+			if (IsClientInit)
 			{
 				try
 				{
