@@ -437,7 +437,7 @@ public class CAES
                 fileStreamout = System.IO.File.Open(DestinationFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 if (fileStreamout != null)
                 {
-                    System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(fileStreamout);
+                    System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(fileStreamout, Encoding.UTF8, true);
                     if (binWriter != null)
                     {
                         DatasizeReconstructed = 0;
@@ -481,6 +481,9 @@ public class CAES
         catch (Exception exp)
         {
             exp.ToString();
+            fileStreamout?.Close();
+            fileStreamin?.Close();
+            throw;
         }
     }
 
@@ -502,7 +505,7 @@ public class CAES
                 fileStreamout = System.IO.File.Open(DestinationFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 if (fileStreamout != null)
                 {
-                    System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(fileStreamout);
+                    System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(fileStreamout, Encoding.UTF8, true);
                     if (binWriter != null)
                     {
                         System.IO.FileInfo fi = new System.IO.FileInfo(SourceFilename);
@@ -518,7 +521,7 @@ public class CAES
                         {
                             encryptbuffer[i] = 0;
                         }
-                        for (int i = 0; i < 8; i++)
+                        for (int i = 0; i < 16; i++)
                         {
                             encryptbuffer[i] = encryptHeader[i];
                         }
@@ -547,6 +550,9 @@ public class CAES
         catch (Exception exp)
         {
             exp.ToString();
+            fileStreamout?.Close();
+            fileStreamin?.Close();
+            throw;
         }
     }
 

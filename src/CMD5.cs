@@ -39,7 +39,7 @@ public class CMD5
     public string GenerateFileHash(string Filename)
     {
         System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
-        System.IO.Stream stream = System.IO.File.Open(Filename, System.IO.FileMode.Open);
+        using System.IO.Stream stream = System.IO.File.OpenRead(Filename);
         byte[] hash = md5.ComputeHash(stream);
         stream.Close();
 

@@ -138,7 +138,7 @@ namespace EVBERA
                 {   
                     // Stored before parsing, so a later SaveFile writes to this path.
                     XMLFilename = Filename;
-                    XmlReader XMLReader = XmlReader.Create(Filename);
+                    using XmlReader XMLReader = XmlReader.Create(Filename);
 
                     if (XMLReader != null)
                     {
@@ -172,7 +172,7 @@ namespace EVBERA
             {
                 try
                 {
-                    XmlWriter XMLWriter     = XmlWriter.Create(XMLFilename, WriterSettings);
+                    using XmlWriter XMLWriter     = XmlWriter.Create(XMLFilename, WriterSettings);
 
                     if (XMLWriter != null)
                     {
@@ -214,8 +214,10 @@ namespace EVBERA
                 // *** Read file and see if there are '\' characters, if so, replace and write again ***
                 string FilenameTemp = Filename + ".tmp";
 
-                // A leftover temp file from an earlier failed run would make File.Move throw, so
-                // it is removed first.
+                // A leftover temp file from an earlier failed run would make File.Move throw. It is
+                // put back when it holds the only copy, otherwise it is removed first.
+                if (File.Exists(FilenameTemp) && !File.Exists(Filename))
+                    File.Move(FilenameTemp, Filename);
                 if (File.Exists(FilenameTemp))
                     File.Delete(FilenameTemp);
 
@@ -839,9 +841,8 @@ namespace EVBERA
         }
 
         /// <summary>
-        /// Changes the first child's value of the first sibling named Object. This relies on that
-        /// element already having a child such as a text node; an element with no children throws
-        /// here.
+        /// Changes the first child's value of the first sibling named Object; an element with no
+        /// children gets Value as its text.
         /// </summary>
         private bool UpdateNodeValue(
             string  Object,
@@ -852,7 +853,10 @@ namespace EVBERA
             if (Node != null)
             {   do
                 {   if (Object == Node.Name)
-                    {    Node.FirstChild.Value       = Value;
+                    {    if (Node.FirstChild != null)
+                             Node.FirstChild.Value   = Value;
+                         else
+                             Node.InnerText          = Value;
                          Res                         = true;
                     }
                     else

@@ -30,7 +30,7 @@ namespace EVBERA
             try
             {
                 // *** Java code: ***
-                Stream  ZipFileStream  = File.Open(ZIPFile, FileMode.Open);
+                Stream  ZipFileStream  = File.OpenRead(ZIPFile);
 
                 if (ZipFileStream != null)
                 {
@@ -57,7 +57,7 @@ namespace EVBERA
                             {   
                                 // *** Found the file to be extracted, extract it ***
                                 if (ZIPEntry.Name == FilenameToExtract)
-                                {   FileStream FOutputStream    = File.Open(TargetFile, FileMode.Create, FileAccess.Write);
+                                {   using FileStream FOutputStream    = File.Open(TargetFile, FileMode.Create, FileAccess.Write);
 
                                     if (FOutputStream != null)
                                     {
@@ -133,7 +133,7 @@ namespace EVBERA
                                 // If SourceFile cannot be opened, the exception skips CloseEntry
                                 // and Close, so the archive left behind is incomplete and false is
                                 // returned.
-                                Stream  InputStream = File.Open(SourceFile, FileMode.Open);
+                                using Stream  InputStream = File.OpenRead(SourceFile);
 
                                 if (InputStream != null)
                                 {
@@ -164,6 +164,7 @@ namespace EVBERA
                     catch(Exception ex)
                     {   if (ex != null)
                             ex.Message.ToString();
+                        Res = false;
                     }
 
                     // Reached after the inner catch too, so the file handle is released even when
