@@ -112,6 +112,25 @@ namespace Welsalor.Tests
         }
 
         [Fact]
+        public void AddWithTheCancelledPickerOrOntoAnExistingFileImportsNothing()
+        {
+            string source = Path.Combine(Home, "a.txt");
+            Device device = Phone();
+            File.WriteAllText(source, "other");
+
+            device.Execute("tap Add");
+            device.Execute("back");
+            Assert.DoesNotContain("File imported", device.Execute("tap Add 1"));
+            device.Execute("back");
+            device.Execute("tap Add");
+            device.Execute("pick " + source);
+            Open(device, "Demo");
+            Assert.DoesNotContain("File imported", device.Execute("tap Add 1"));
+            Assert.Equal(0, device.ExitCode);
+            Assert.Equal("a", File.ReadAllText(Path.Combine(Project, "a.txt")));
+        }
+
+        [Fact]
         public void DeleteAsksThenRemovesTheFileAndTheDownloadCopyOfACheckedOutFile()
         {
             Device device = Phone();

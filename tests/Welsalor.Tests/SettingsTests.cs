@@ -82,6 +82,25 @@ namespace Welsalor.Tests
         }
 
         [Fact]
+        public void OversizedNumbersShowAnErrorOnSaveAndPing()
+        {
+            Device device = User.Install(Home);
+            device.Execute("tap Common");
+            foreach (string field in new[] { "#9203 Pixel", "#9205 abc123", "#9207 30", "#9213 localhost", "#9215 70000" })
+                device.Execute("type " + field);
+
+            device.Execute("tap Save");
+            User.Until(device, "#9216 Invalid configuration");
+            device.Execute("tap Ping");
+            User.Until(device, "#9216 Unable to initialize network");
+            device.Execute("type #9215 5000");
+            device.Execute("type #9207 70000");
+            device.Execute("tap Save");
+            User.Until(device, "#9216 Invalid configuration");
+            Assert.Equal(0, device.ExitCode);
+        }
+
+        [Fact]
         public void ProjectIsCreatedWithTheFolderChooser()
         {
             Device device = User.Install(Home);

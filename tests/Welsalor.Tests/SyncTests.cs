@@ -236,6 +236,18 @@ namespace Welsalor.Tests
         }
 
         [Fact]
+        public void FolderSelectionWithoutAServerRootEntryListsEveryFolder()
+        {
+            File.Delete(ServerPath("a.txt"));
+            SetUp();
+            Do("tap Menu", "tap Projects", "tap menu_projekte_button_icon_projektordner_idle", "tap Select");
+
+            string screen = User.Until(Phone, "#FolderName pics");
+            Assert.Contains("#FolderName docs", screen);
+            Assert.DoesNotContain("RootFolder", screen);
+        }
+
+        [Fact]
         public void ServerDeletionRemovesEmptiedParentsOfOneLetterFolders()
         {
             OnServer("x/g.txt", "g", Old);

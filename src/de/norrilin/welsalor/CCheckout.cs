@@ -382,15 +382,23 @@ namespace de.norrilin.welsalor
 
         /// <summary>
         /// Copies the picked file into the folder that is open. The name is built as the folder
-        /// plus "/" plus the picked name. File.Copy does not overwrite, so an existing target
-        /// throws.
+        /// plus "/" plus the picked name. File.Copy does not overwrite, so an existing target (or
+        /// no picked file) throws, and then nothing is imported and the screen stays.
         /// </summary>
         private void AddFileClicked()
         {
             string SourceFilename = AddFileSourceFullPath;
             string DestinationFilename = string.Format("{0:s}/{1:s}", CurrentFolderInfo?.FullName, AddFileSourceFileName);
 
-            System.IO.File.Copy(SourceFilename, DestinationFilename);
+            try
+            {
+                System.IO.File.Copy(SourceFilename, DestinationFilename);
+            }
+            catch (Exception exc)
+            {
+                exc.ToString();
+                return;
+            }
 
             var alert = new Android.App.AlertDialog.Builder(OperationalData.pMainActivity);
             alert.SetTitle(OperationalData.Sprache.Common_FileImported);
@@ -413,6 +421,8 @@ namespace de.norrilin.welsalor
 
             OperationalData.MenuSeite = 7;
             OperationalData.CheckoutModeCheckout = Mode;
+            // Each mode starts at the projects root, so no folder of an earlier visit is open.
+            CurrentFolderInfo = null;
             // The root layout is emptied before the views are added again, because a view that
             // still has a parent cannot be added a second time.
             OperationalData.pMainActivity.SetContentView(Resource.Layout.flist);

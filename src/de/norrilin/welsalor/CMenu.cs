@@ -308,7 +308,7 @@ namespace de.norrilin.welsalor
                             {
                                 // New projects are appended only while below MaxNumberProjects.
                                 // Otherwise an error is shown, but the relay settings above have
-                                // already been changed.
+                                // already been changed, and they are saved below.
                                 if (Konfiguration.KonfigData.NumberProjects < Konfiguration.KonfigData.MaxNumberProjects)
                                 {
                                     Konfiguration.KonfigData.Projekt[Konfiguration.KonfigData.NumberProjects].Projektname = ProjectName;
@@ -342,8 +342,8 @@ namespace de.norrilin.welsalor
                             Konfiguration.KonfigData.NumberProjects = 1;
                         }
                         // When the project limit is reached, SelectedRootPath is still empty at
-                        // this point.
-                        if (!System.IO.Directory.Exists(SelectedRootPath))
+                        // this point, and no folder is created.
+                        if (SelectedRootPath.Length > 0 && !System.IO.Directory.Exists(SelectedRootPath))
                         {
                             System.IO.Directory.CreateDirectory(SelectedRootPath);
                         }
@@ -376,6 +376,15 @@ namespace de.norrilin.welsalor
             }
             catch(System.Exception)
             {
+                // A scan or parse failure (an empty code, for example) gets the scan error text.
+                Konfiguration.OperationalData.QRScannerActive = false;
+                RunOnUiThread(() =>
+                {
+                    var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
+                    alert.SetTitle(Konfiguration.OperationalData.Sprache.Error_QRCodeScanFailed);
+                    alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (ees, ess) => { });
+                    alert.Show();
+                });
             }
 
 

@@ -820,13 +820,16 @@ namespace de.norrilin.welsalor
 			if ((pEditClientName.Text.Length > 0) && (pEditGlobalKey.Text.Length > 0) && (pEditScanIntervall.Text.Length > 0) &&
 				(pEditServerAdresse.Text.Length > 0) && (pEditServerListenPort.Text.Length > 0))
 			{
-				// Convert.ToUInt16 throws on non-digits or on values above 65535. For example,
-				// "70000" throws OverflowException.
-				UInt16 ScanIntervall = Convert.ToUInt16(pEditScanIntervall.Text);
-				UInt16 ServerListenPort = Convert.ToUInt16(pEditServerListenPort.Text);
-
+				// UInt16.TryParse fails on non-digits or on values above 65535, for example "70000";
+				// then an error text is shown and nothing is stored.
+				UInt16 ScanIntervall;
+				UInt16 ServerListenPort;
+				if (!UInt16.TryParse(pEditScanIntervall.Text, out ScanIntervall) || !UInt16.TryParse(pEditServerListenPort.Text, out ServerListenPort))
+				{
+					pFehlerText.Text = Konfiguration.OperationalData.Sprache.Error_InvalidConfig;
+				}
 				// Scan intervals below 15 are rejected with an error text, and nothing is stored.
-				if (ScanIntervall >= 15)
+				else if (ScanIntervall >= 15)
 				{
 					Konfiguration.KonfigData.ClientName = pEditClientName.Text;
 					Konfiguration.OperationalData.SecretData.GlobalKey = pEditGlobalKey.Text;
@@ -905,10 +908,10 @@ namespace de.norrilin.welsalor
 					Network.UpdateServerAddress(pEditServerAdresse.Text);
 				}
 				// The port is parsed in relay mode as well, so a non-numeric or oversized value
-				// throws here too.
-				UInt16 ServerListenPort = Convert.ToUInt16(pEditServerListenPort.Text);
+				// fails here too and shows the init error.
+				UInt16 ServerListenPort;
 
-				if (Network.Init(ServerListenPort))
+				if (UInt16.TryParse(pEditServerListenPort.Text, out ServerListenPort) && Network.Init(ServerListenPort))
 				{
 					Network.Ping();
 					RunOnUiThread(() => {

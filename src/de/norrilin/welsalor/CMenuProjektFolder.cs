@@ -252,7 +252,9 @@ namespace de.norrilin.welsalor
 			Konfiguration.OperationalData.pRootLayout.AddView(pProjektnameText, ProjektnameTextParams);
 			pProjektnameText.Text = Konfiguration.KonfigData.Projekt[Index].Projektname;
 			// The server list and the saved selection are read on pool threads so the UI is not
-			// blocked; each one writes its result back through RunOnUiThread.
+			// blocked; each one writes its result back through RunOnUiThread. The busy flag is set
+			// before queueing; HandleServerXML clears it when the list is read.
+			LadeServerXML = true;
 			System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback((object o) =>
 			{
 				this.HandleServerXML(false, true);
@@ -272,7 +274,6 @@ namespace de.norrilin.welsalor
 			Konfiguration.OperationalData.pRootLayout.AddView(Konfiguration.OperationalData.pButtonLayout, ButtonLayoutParams);
 			Konfiguration.OperationalData.pMainActivity.SetContentView(Konfiguration.OperationalData.pRootLayout);
 			Konfiguration.OperationalData.pRootLayout.SetBackgroundResource(Resource.Drawable.background);
-			LadeServerXML = false;
 		}
 		/// <summary>
 		/// Selects every folder from the last server list and writes them to
@@ -280,6 +281,12 @@ namespace de.norrilin.welsalor
 		/// </summary>
 		private void ButtonAllFoldersClicked()
 		{
+			// Ignored while a server list is loading, as that load resizes the list and uses the
+			// XML buffer.
+			if (LadeServerXML)
+			{
+				return;
+			}
 			// With no server folders known there is nothing to select, so this falls back to
 			// clearing the selection.
 			if (AnzahlVerzeichnisseServer > 0)
@@ -327,6 +334,11 @@ namespace de.norrilin.welsalor
 		/// </summary>
 		private void ButtonNoFoldersClicked()
 		{
+			// Ignored while a server list is loading, as that load uses the XML buffer.
+			if (LadeServerXML)
+			{
+				return;
+			}
 			Konfiguration.KonfigData.Projekt[ProjektIndex].SelectedFolders = null;
 			Konfiguration.KonfigData.Projekt[ProjektIndex].NumberSelectedFolders = 0;
 			String Filename = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Folders_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
@@ -398,11 +410,11 @@ namespace de.norrilin.welsalor
 				}
 				for (int i = 0; i < AnzahlVerzeichnisseServer; i++)
 				{
-					// The root entry is given a run of zeros so it sorts ahead of names that
-					// compare greater; slot 0 is set back to "RootFolder" after sorting.
+					// The root entry is emptied so it sorts ahead of every name; an empty slot 0 is
+					// set back to "RootFolder" after sorting.
 					if (VerzeichnisseServer[i] == "RootFolder")
 					{
-						VerzeichnisseServer[i] = "000000000000000000";
+						VerzeichnisseServer[i] = "";
 					}
 				}
 				bool Done = false;
@@ -444,9 +456,12 @@ namespace de.norrilin.welsalor
 						}
 					}
 				} while (Done);
-				// Slot 0 always carries the "RootFolder" label after sorting, whatever entry ended
-				// up there.
-				VerzeichnisseServer[0] = "RootFolder";
+				// Only the root entry is empty, so slot 0 gets the "RootFolder" label back only when
+				// the server listed a root entry.
+				if (VerzeichnisseServer[0].Length == 0)
+				{
+					VerzeichnisseServer[0] = "RootFolder";
+				}
 				if (!Konfiguration.OperationalData.FolderSelection.IsPrepared())
 				{
 					Konfiguration.OperationalData.FolderSelection.Prepare();

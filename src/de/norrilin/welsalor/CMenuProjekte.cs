@@ -474,7 +474,7 @@ namespace de.norrilin.welsalor
             else
             {
                 pNeuesProjektButton.SetImageResource(Resource.Drawable.menu_main_button_icon_create_idle);
-                pNeuesProjektButtonText.SetTextColor(Color.ParseColor("#FFFFFF"));
+                pNeuesProjektButtonText.SetTextColor(Color.ParseColor("#C0C0C0"));
             }
 
             // The counter text is rebuilt on every Show, so it reflects creates and deletes made

@@ -581,9 +581,9 @@ namespace de.norrilin.welsalor
 			if (requestCode == PermissionRequest_ReceiveBootComplete)
             {
                 // Only the first result is read, since each request asks for exactly one
-                // permission. An empty result array, as when the request is cancelled, would throw
-                // here.
-                if (grantResults[0] == Permission.Granted)
+                // permission. An empty result array, as when the request is cancelled, counts as a
+                // refusal.
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     GetPermissionCallback();
                 }
@@ -591,7 +591,7 @@ namespace de.norrilin.welsalor
             }
 			else if (requestCode == PermissionRequest_Internet)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     GetPermissionCallback();
                 }
@@ -599,7 +599,7 @@ namespace de.norrilin.welsalor
             }
 			else if (requestCode == PermissionRequest_ReadExternalStorage)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     GetPermissionCallback();
                 }
@@ -607,7 +607,7 @@ namespace de.norrilin.welsalor
             }
 			else if (requestCode == PermissionRequest_WriteExternalStorage)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     GetPermissionCallback();
                 }
@@ -615,7 +615,7 @@ namespace de.norrilin.welsalor
             }
 			else if (requestCode == PermissionRequest_IgnoreBattOptimization)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     GetPermissionCallback();
                 }
@@ -623,7 +623,7 @@ namespace de.norrilin.welsalor
             }
             else if (requestCode == PermissionRequest_Camera)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     GetPermissionCallback();
                 }
@@ -631,7 +631,7 @@ namespace de.norrilin.welsalor
             }
             else if (requestCode == PermissionRequest_ForegroundService)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     Konfiguration.SetPath(this.ApplicationContext);
                     Konfiguration.GeneratePath();
@@ -903,11 +903,10 @@ namespace de.norrilin.welsalor
 
         public static void LogOutput(string Text, bool LogFileEnabled)
         {
-            // Spins until no other LogOutput call holds the flag, then takes it. The flag is
-            // cleared at the end of this method, including after a failed file write, because the
-            // catch below swallows the exception.
-            while (Konfiguration.OperationalData.LogOutputAktiv) { }
-            Konfiguration.OperationalData.LogOutputAktiv = true;
+            // Waits until no other LogOutput call holds the flag, then takes it in the same atomic
+            // step. The flag is cleared at the end of this method, including after a failed file
+            // write, because the catch below swallows the exception.
+            while (System.Threading.Interlocked.CompareExchange(ref Konfiguration.OperationalData.LogOutputAktiv, true, false)) { System.Threading.Thread.Yield(); }
 
             DateTime DT = System.DateTime.Now.ToLocalTime();
             string OutputText = string.Format("[{0:d2}:{1:d2}:{2:d2}] - ", DT.Hour, DT.Minute, DT.Second) + Text;
@@ -944,7 +943,7 @@ namespace de.norrilin.welsalor
 
 				try
 				{
-					System.IO.StreamWriter printWriter = new System.IO.StreamWriter(LogFilePath, true);
+					using System.IO.StreamWriter printWriter = new System.IO.StreamWriter(LogFilePath, true);
                     if (printWriter != null)
                     {
                         string OutputBuffer = string.Format("[{0:d2}.{1:d2}.{2:d4}-{3:d2}:{4:d2}:{5:d2}] - ", DT.Day, DT.Month, DT.Year, DT.Hour, DT.Minute, DT.Second) + Text;
