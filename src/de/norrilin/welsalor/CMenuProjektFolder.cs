@@ -673,6 +673,8 @@ namespace de.norrilin.welsalor
 					ValueLoaded = false;
 				}
 			}
+			// Cleared before the result is shown, so a tap on that result is not ignored.
+			LadeServerXML = false;
 			if (UpdateAnzeige)
 			{
 				if (ValueLoaded)
@@ -688,7 +690,6 @@ namespace de.norrilin.welsalor
 					});
 				}
 			}
-			LadeServerXML = false;
 		}
 		/// <summary>
 		/// With Start set, a copy of the saved selection is kept as the baseline for finding
