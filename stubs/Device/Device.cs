@@ -262,6 +262,9 @@ namespace StandIn.Device
 
         string Finish(string echo, string note)
         {
+            // A user's next step comes after the background work that this one queued has begun.
+            for (DateTime end = DateTime.UtcNow.AddSeconds(10); ThreadPool.PendingWorkItemCount > 0 && DateTime.UtcNow < end; Thread.Sleep(10))
+                Phone.RunUntilIdle();
             Phone.RunUntilIdle(SettleMs);
             var s = new StringWriter();
             s.WriteLine(echo);
