@@ -59,6 +59,15 @@ namespace Welsalor.Tests
 
             device.Execute("tap Save");
             User.Until(device, "Scan interv. [min] must be min. 15 min");
+            device.Execute("type #9215 70000");
+            device.Execute("tap Save");
+            User.Until(device, "#9216 Invalid configuration");
+            device.Execute("tap Ping");
+            User.Until(device, "#9216 Unable to initialize network");
+            device.Execute("type #9215 50000");
+            device.Execute("type #9207 70000");
+            device.Execute("tap Save");
+            User.Until(device, "#9216 Invalid configuration");
             device.Execute("type #9207 30");
             device.Execute("type #9203 ");
             device.Execute("tap Save");
@@ -79,25 +88,6 @@ namespace Welsalor.Tests
             Assert.Contains("#9211 [ ]", screen);
             Assert.Contains("#9213 edit \"localhost\"", screen);
             Assert.Contains("#9215 edit \" 50000\"", screen);
-        }
-
-        [Fact]
-        public void OversizedNumbersShowAnErrorOnSaveAndPing()
-        {
-            Device device = User.Install(Home);
-            device.Execute("tap Common");
-            foreach (string field in new[] { "#9203 Pixel", "#9205 abc123", "#9207 30", "#9213 localhost", "#9215 70000" })
-                device.Execute("type " + field);
-
-            device.Execute("tap Save");
-            User.Until(device, "#9216 Invalid configuration");
-            device.Execute("tap Ping");
-            User.Until(device, "#9216 Unable to initialize network");
-            device.Execute("type #9215 5000");
-            device.Execute("type #9207 70000");
-            device.Execute("tap Save");
-            User.Until(device, "#9216 Invalid configuration");
-            Assert.Equal(0, device.ExitCode);
         }
 
         [Fact]
