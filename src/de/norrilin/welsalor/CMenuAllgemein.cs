@@ -659,7 +659,7 @@ namespace de.norrilin.welsalor
 
 			// The "provide photos" row is only shown on API level 30 and newer. On older devices
 			// the checkbox stays unattached but is still read on save.
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 30)
+			if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.R)
 			{
 				Konfiguration.OperationalData.pRootLayout.AddView(pCheckProvidePhotosText, CheckProvidePhotosTextParams);
 				Konfiguration.OperationalData.pRootLayout.AddView(CheckProvidePhotos, CheckProvidePhotosCheckboxLayoutParams);

@@ -215,7 +215,7 @@ namespace de.norrilin.welsalor
             bool OK = false;
             Android.Net.Uri Uril = null;
 
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 try
                 {
@@ -328,7 +328,7 @@ namespace de.norrilin.welsalor
             // aber wieder eine Fehlermeldung kommt, ein Verlust der Dateirendition)
             // Android Source parsen: https://cs.android.com/android/platform/superproject/+/android-8.1.0_r1:packages/providers/DownloadProvider/src/com/android/providers/downloads/DownloadProvider.java;l=2022?q=unknown_filename&ss=android%2Fplatform%2Fsuperproject
 
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 // An earlier copy with the same path is deleted before the insert, as the HACK
                 // note above explains.

@@ -77,7 +77,7 @@ namespace de.norrilin.welsalor
             OperationalData.StorageDirectoryLogs = OperationalData.StorageDirectoryPath + "logs";
             OperationalData.StorageDirectoryConfig = OperationalData.StorageDirectoryPath + "config";
 
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 OperationalData.StorageDirectoryProjects = OperationalData.StorageDirectoryPath + "projects";
             }
@@ -118,7 +118,7 @@ namespace de.norrilin.welsalor
 
             bool ret = false;
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 bool allow = true;
 
@@ -127,7 +127,7 @@ namespace de.norrilin.welsalor
                 if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted) allow = false;
                 if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted) allow = false;
                 if (allow && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.Camera) != Android.Content.PM.Permission.Granted) allow = false;
-                if (allow && ((int)Build.VERSION.SdkInt >= 28) && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted) allow = false;
+                if (allow && (Build.VERSION.SdkInt >= BuildVersionCodes.P) && ContextCompat.CheckSelfPermission(context, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted) allow = false;
 
                 ret = allow;
             }

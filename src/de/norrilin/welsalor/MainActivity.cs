@@ -125,7 +125,7 @@ namespace de.norrilin.welsalor
             // From API 30 the DefaultDisplay metrics path is deprecated, so the application
             // resources' DisplayMetrics are used instead. Every size and margin below is a
             // percentage of these two values.
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 DisplayMetrics metrics = ApplicationContext.Resources.DisplayMetrics;
                 Konfiguration.OperationalData.ScreenWidth = metrics.WidthPixels;
@@ -557,7 +557,7 @@ namespace de.norrilin.welsalor
                 ActivityCompat.RequestPermissions(Konfiguration.OperationalData.pMainActivity, new string[] { Android.Manifest.Permission.Camera }, PermissionRequest_Camera);
                 return;
             }
-            if (((int)Build.VERSION.SdkInt >= 28) && ContextCompat.CheckSelfPermission(Konfiguration.OperationalData.pMainActivity, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted)
+            if ((Build.VERSION.SdkInt >= BuildVersionCodes.P) && ContextCompat.CheckSelfPermission(Konfiguration.OperationalData.pMainActivity, Android.Manifest.Permission.ForegroundService) != Android.Content.PM.Permission.Granted)
             {
                 ActivityCompat.RequestPermissions(Konfiguration.OperationalData.pMainActivity, new string[] { Android.Manifest.Permission.ForegroundService }, PermissionRequest_ForegroundService);
                 return;
@@ -783,9 +783,7 @@ namespace de.norrilin.welsalor
                 }); }
                                
                 LogOutput(Konfiguration.OperationalData.Sprache.Common_ServiceStarted, true);
-                // GetBatteryLevel is compared against LogTextBufferSize, whose value is 30, and
-                // the notice text states that no sync runs below 30 percent.
-                if (Konfiguration.GetBatteryLevel(this) < LogTextBufferSize) { LogOutput(Konfiguration.OperationalData.Sprache.Common_NoSyncBelow30Percent, false); }
+                if (Konfiguration.GetBatteryLevel(this) < PeriodicWorkManager.MinBatteryLevel) { LogOutput(Konfiguration.OperationalData.Sprache.Common_NoSyncBelow30Percent, false); }
             }
         }
 
@@ -867,7 +865,7 @@ namespace de.norrilin.welsalor
 
                 // The Checkout, Checkin, Add and Delete buttons are shown only on API 30 and
                 // above. Older devices get just Menu and Help.
-                if ((int)Build.VERSION.SdkInt >= 30)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
                 {
                     Konfiguration.OperationalData.pButtonLayout.AddView(CheckoutButtonLayout, CheckoutButtonLayoutParams);
                     Konfiguration.OperationalData.pButtonLayout.AddView(CheckinButtonLayout, CheckinButtonLayoutParams);

@@ -9,7 +9,7 @@ namespace de.norrilin.welsalor
     /// </summary>
     public class PeriodicWorkManager : Worker
     {
-        private const int MinBatteryLevel = 30;
+        internal const int MinBatteryLevel = 30;
 
         public PeriodicWorkManager(Context context, WorkerParameters workerParams) : base(context, workerParams)
         {
