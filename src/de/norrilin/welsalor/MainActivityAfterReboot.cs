@@ -43,15 +43,15 @@ namespace de.norrilin.welsalor
                 Microsoft.AppCenter.AppCenter.Start("APPCENTER_APP_SECRET_PLACEHOLDER", typeof(Microsoft.AppCenter.Analytics.Analytics), typeof(Microsoft.AppCenter.Crashes.Crashes));
                 Microsoft.AppCenter.AppCenter.LogLevel = Microsoft.AppCenter.LogLevel.Warn;
             }
-            // Only the German locales listed here select SystemSprache 1; every other locale,
-            // including other German variants, falls back to 0.
+            // Only the German locales listed here select German; every other locale,
+            // including other German variants, falls back to English.
             switch (Resources.Configuration.Locales.Get(0).ToString())
             {
-                case "de_AT": Konfiguration.OperationalData.SystemSprache = 1; break;
-                case "de_DE": Konfiguration.OperationalData.SystemSprache = 1; break;
-                case "de_LU": Konfiguration.OperationalData.SystemSprache = 1; break;
-                case "de_CH": Konfiguration.OperationalData.SystemSprache = 1; break;
-                default: Konfiguration.OperationalData.SystemSprache = 0; break;
+                case "de_AT": Konfiguration.OperationalData.SystemSprache = (int)SystemSprachen.Deutsch; break;
+                case "de_DE": Konfiguration.OperationalData.SystemSprache = (int)SystemSprachen.Deutsch; break;
+                case "de_LU": Konfiguration.OperationalData.SystemSprache = (int)SystemSprachen.Deutsch; break;
+                case "de_CH": Konfiguration.OperationalData.SystemSprache = (int)SystemSprachen.Deutsch; break;
+                default: Konfiguration.OperationalData.SystemSprache = (int)SystemSprachen.Enlisch; break;
             }
             // SystemSprache is assigned above before Language is constructed here.
             Konfiguration.OperationalData.Sprache= new Language();

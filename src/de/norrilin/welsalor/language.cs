@@ -122,7 +122,7 @@ namespace de.norrilin.welsalor
 			// The language is read once, here in the constructor, so an instance keeps the texts
 			// of the setting that applied when it was built. A later change of SystemSprache only
 			// shows up in instances created after that change.
-			if (Konfiguration.OperationalData.SystemSprache == 1) {
+			if (Konfiguration.OperationalData.SystemSprache == (int)SystemSprachen.Deutsch) {
 
 				// These German texts repeat the constants in Language_DE one to one. A change to a
 				// text has to be made in both places, or the two sources will show different
@@ -271,9 +271,9 @@ namespace de.norrilin.welsalor
 
 			}
 
-			// This is a separate if and not an else. For the values 0 and 1 at most one block
+			// This is a separate if and not an else. For English and German at most one block
 			// runs, so the two blocks never overwrite each other.
-			if (Konfiguration.OperationalData.SystemSprache == 0) {
+			if (Konfiguration.OperationalData.SystemSprache == (int)SystemSprachen.Enlisch) {
 
 				// Each field assigned in the German block must also be assigned here. A field left
 				// out of one block stays null for that language.
