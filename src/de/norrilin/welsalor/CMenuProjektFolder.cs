@@ -478,11 +478,11 @@ namespace de.norrilin.welsalor
 			else
 			{
 				this.RunOnUiThread(() => {
-					var Buil = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
-					Buil.SetTitle(Konfiguration.OperationalData.Sprache.Error_NoFoldersInServerXML);
-					Buil.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => {
+					var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
+					alert.SetTitle(Konfiguration.OperationalData.Sprache.Error_NoFoldersInServerXML);
+					alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => {
 					});
-					Buil.Show();
+					alert.Show();
 				});
 				LadeServerXML = false;
 			}
@@ -863,9 +863,9 @@ namespace de.norrilin.welsalor
 					}
 					if (AskToDelete)
 					{
-						var Buil = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
-						Buil.SetTitle(Konfiguration.OperationalData.Sprache.Menu_FoldersDeselected);
-						Buil.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => {
+						var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
+						alert.SetTitle(Konfiguration.OperationalData.Sprache.Menu_FoldersDeselected);
+						alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => {
 							// Deletion runs on a pool thread after OK. The menu switch below does
 							// not wait for the dialog or the deletion.
 							System.Threading.ThreadPool.QueueUserWorkItem(new WaitCallback((object o) =>
@@ -873,9 +873,9 @@ namespace de.norrilin.welsalor
 								this.DeleteDeselectedFolders(AnzahlAbgewaehlt, FoldersDeselected, Konfiguration.KonfigData.Projekt[ProjektIndex].Rootpath);
 							}));
 						});
-						Buil.SetNegativeButton(Konfiguration.OperationalData.Sprache.Button_Cancel, (see, ess) => {
+						alert.SetNegativeButton(Konfiguration.OperationalData.Sprache.Button_Cancel, (see, ess) => {
 						});
-						Buil.Show();
+						alert.Show();
 					}
 				}
 			}

@@ -201,7 +201,7 @@ namespace de.norrilin.welsalor
                         }
                         if (!Test)
                         {
-                            // From here the keep-alive thread may call KeppAlive while the session idles.
+                            // From here the keep-alive thread may call KeepAlive while the session idles.
                             Konfiguration.OperationalData.SendKeepAlive = true;
                         }
                         Erfolg = true;
@@ -453,7 +453,7 @@ namespace de.norrilin.welsalor
         /// <summary>
         /// Keeps the session alive; skipped while another call is talking to the server anyway.
         /// </summary>
-        public void KeppAlive()
+        public void KeepAlive()
         {
             if (Monitor.TryEnter(NetzLock))
             {

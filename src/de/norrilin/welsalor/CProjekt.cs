@@ -110,8 +110,8 @@ namespace de.norrilin.welsalor
 
                             if (Konfiguration.KonfigData.Projekt[ProjektIndex].NumberSelectedFolders > 0)
                             {
-                                String ScanresusltPath = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Scanresult_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
-                                ScanResultXML.CreateNewFile(ScanresusltPath, "Scanresult");
+                                String ScanresultPath = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Scanresult_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
+                                ScanResultXML.CreateNewFile(ScanresultPath, "Scanresult");
 
                                 FirstFileFound = false;
 
@@ -174,8 +174,8 @@ namespace de.norrilin.welsalor
 
                             if (System.IO.Directory.Exists(Photofolder) == true)
                             {
-                                String ScanresusltPath = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Scanresult_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
-                                if (ClientXML.LoadFile(ScanresusltPath) == true)
+                                String ScanresultPath = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Scanresult_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
+                                if (ClientXML.LoadFile(ScanresultPath) == true)
                                 {
                                     String ClientPhotoFolder = "Smartphone/" + Konfiguration.KonfigData.Projekt[ProjektIndex].Username + "/" + Konfiguration.KonfigData.ClientName;
                                     bool NoMoreFolder = false;
@@ -266,15 +266,14 @@ namespace de.norrilin.welsalor
                                 {
                                     String NewFilename = "";
                                     String ExistFullname = "";
-                                    String ExistFolder = "";
                                     bool ExistFound = false;
                                     int Existcount;
                                     for (int Index = 0; Index < Number; Index++)
                                     {
-                                        ExistFolder = Konfiguration.OperationalData.StorageDirectoryProjects + "/" + Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname + "/" + Folders[Index] + "/" + Filenames[Index];
-                                        if (!Konfiguration.OperationalData.PictureHandler.GetFileAlreadyProvided(ExistFolder))
+                                        ExistFullname = Konfiguration.OperationalData.StorageDirectoryProjects + "/" + Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname + "/" + Folders[Index] + "/" + Filenames[Index];
+                                        if (!Konfiguration.OperationalData.PictureHandler.GetFileAlreadyProvided(ExistFullname))
                                         {
-                                            Konfiguration.OperationalData.PictureHandler.Provide(ExistFolder, Filenames[Index]);
+                                            Konfiguration.OperationalData.PictureHandler.Provide(ExistFullname, Filenames[Index]);
                                         }
                                     }
 
@@ -289,8 +288,8 @@ namespace de.norrilin.welsalor
                                                 ExistFound = false;
                                                 for (int Index = 0; Index < Number; Index++)
                                                 {
-                                                    ExistFolder = Konfiguration.OperationalData.StorageDirectoryProjects + "/" + Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname + "/" + Folders[Index] + "/" + Filenames[Index];
-                                                    if (ExistFolder == NewFilename)
+                                                    ExistFullname = Konfiguration.OperationalData.StorageDirectoryProjects + "/" + Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname + "/" + Folders[Index] + "/" + Filenames[Index];
+                                                    if (ExistFullname == NewFilename)
                                                     {
                                                         ExistFound = true;
                                                     }
@@ -450,10 +449,10 @@ namespace de.norrilin.welsalor
                                             FileInStream.Close();
 
                                             Java.Util.Date TakenTimestamp = new Java.Util.Date(Convert.ToInt64(Timestamp));
-                                            DateTime dateParsed1 = DateTime.ParseExact(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                                            System.IO.File.SetCreationTime(LoadFilenameStr, dateParsed1);
-                                            System.IO.File.SetLastWriteTime(LoadFilenameStr, dateParsed1);
-                                            System.IO.File.SetLastAccessTime(LoadFilenameStr, dateParsed1);
+                                            DateTime dateParsed = DateTime.ParseExact(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                                            System.IO.File.SetCreationTime(LoadFilenameStr, dateParsed);
+                                            System.IO.File.SetLastWriteTime(LoadFilenameStr, dateParsed);
+                                            System.IO.File.SetLastAccessTime(LoadFilenameStr, dateParsed);
                                             System.IO.File.Move(LoadFilenameStr, SaveFilenameStr);
                                         }
                                     }
@@ -541,10 +540,10 @@ namespace de.norrilin.welsalor
                                                 FileInStream.Close();
 
                                                 Java.Util.Date TakenTimestamp = new Java.Util.Date(Convert.ToInt64(Timestamp));
-                                                DateTime dateParsed1 = DateTime.ParseExact(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                                                System.IO.File.SetCreationTime(LoadFilenameStr, dateParsed1);
-                                                System.IO.File.SetLastWriteTime(LoadFilenameStr, dateParsed1);
-                                                System.IO.File.SetLastAccessTime(LoadFilenameStr, dateParsed1);
+                                                DateTime dateParsed = DateTime.ParseExact(new Java.Text.SimpleDateFormat("dd.MM.yyyy HH:mm:ss").Format(TakenTimestamp), "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                                                System.IO.File.SetCreationTime(LoadFilenameStr, dateParsed);
+                                                System.IO.File.SetLastWriteTime(LoadFilenameStr, dateParsed);
+                                                System.IO.File.SetLastAccessTime(LoadFilenameStr, dateParsed);
                                                 System.IO.File.Move(LoadFilenameStr, SaveFilenameStr);
                                             }
                                         }
@@ -1260,7 +1259,7 @@ namespace de.norrilin.welsalor
                     if (Konfiguration.OperationalData.SendKeepAlive == true)
                     {
                         Konfiguration.OperationalData.KeepAliveIsIdle = false;
-                        Konfiguration.OperationalData.NetworkKeepAlive.KeppAlive();
+                        Konfiguration.OperationalData.NetworkKeepAlive.KeepAlive();
                         Konfiguration.OperationalData.KeepAliveIsIdle = true;
                     }
                 }
@@ -1301,11 +1300,11 @@ namespace de.norrilin.welsalor
                     Konfiguration.OperationalData.NetworkKeepAlive = Netzwerk;
                     System.Threading.ThreadPool.QueueUserWorkItem(o => { KeepAliveThread(); });
 
-                    String ScanresusltPath = "";
+                    String ScanresultPath = "";
                     String ComputeSvrHash = "";
 
-                    ScanresusltPath = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Scanresult_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
-                    if (ClientXML.LoadFile(ScanresusltPath) == true)
+                    ScanresultPath = Konfiguration.OperationalData.StorageDirectoryConfig + String.Format("/Scanresult_{0:s}.xml", Konfiguration.KonfigData.Projekt[ProjektIndex].Projektname);
+                    if (ClientXML.LoadFile(ScanresultPath) == true)
                     {
                         ComputeSvrHash = ClientXML.GetStringValue(1, "TotalHash", "Scanresult", "", "", "", "");
                     }
@@ -1594,7 +1593,7 @@ namespace de.norrilin.welsalor
                                         if (PrevMinute != CurrentMinute)
                                         {
                                             PrevMinute = CurrentMinute;
-                                            Network.KeppAlive();
+                                            Network.KeepAlive();
                                         }
 
                                     } while ((NoMoreFile == false) && (!(NumberFilesSynced >= MaxFilePerSync)) && (Erfolg == true));
@@ -1616,7 +1615,7 @@ namespace de.norrilin.welsalor
                             if (PrevMinute != CurrentMinute)
                             {
                                 PrevMinute = CurrentMinute;
-                                Network.KeppAlive();
+                                Network.KeepAlive();
                             }
 
                         } while ((NoMoreFolder == false) && (!(NumberFilesSynced >= MaxFilePerSync)) && (Erfolg == true) && (!Konfiguration.OperationalData.TerminateNetwork));
@@ -1694,7 +1693,7 @@ namespace de.norrilin.welsalor
                                             if (PrevMinute != CurrentMinute)
                                             {
                                                 PrevMinute = CurrentMinute;
-                                                Network.KeppAlive();
+                                                Network.KeepAlive();
                                             }
 
                                         } while ((NoMoreFile == false) && (!(NumberFilesSynced >= MaxFilePerSync)) && (Erfolg == true));
@@ -1711,7 +1710,7 @@ namespace de.norrilin.welsalor
                                 if (PrevMinute != CurrentMinute)
                                 {
                                     PrevMinute = CurrentMinute;
-                                    Network.KeppAlive();
+                                    Network.KeepAlive();
                                 }
 
                             } while ((NoMoreFolder == false) && (!(NumberFilesSynced >= MaxFilePerSync)) && (Erfolg == true) && (!Konfiguration.OperationalData.TerminateNetwork));
@@ -1848,7 +1847,7 @@ namespace de.norrilin.welsalor
             }
             catch (Exception ex)
             {
-                String string1 = ex.ToString();
+                ex.ToString();
             }
 
             return Erfolg;
@@ -2180,10 +2179,10 @@ namespace de.norrilin.welsalor
                 if (CheckFilesInFolder(FolderPath) == false)
                 {
                     System.IO.Directory.Delete(FolderPath, true);
-                    String UpFolderObj = FolderLevelUp(Foldername);
-                    if (UpFolderObj.Length > 0)
+                    String UpFolder = FolderLevelUp(Foldername);
+                    if (UpFolder.Length > 0)
                     {
-                        CheckEmptyDirectory(UpFolderObj);
+                        CheckEmptyDirectory(UpFolder);
                     }
                 }
             }
@@ -2247,18 +2246,17 @@ namespace de.norrilin.welsalor
                 else
                 {
                     String CheckFolder;
-                    String CheckFolder2 = Pfadname;
                     int Index = 0;
                     int IndexOld = 0;
-                    Index = CheckFolder2.IndexOf("/", 0);
+                    Index = Pfadname.IndexOf("/", 0);
 
                     do
                     {
-                        IndexOld = CheckFolder2.IndexOf("/", Index + 2);
+                        IndexOld = Pfadname.IndexOf("/", Index + 2);
 
                         if (IndexOld > 0)
                         {
-                            CheckFolder = CheckFolder2.Substring(0, IndexOld);
+                            CheckFolder = Pfadname.Substring(0, IndexOld);
                         }
                         else
                         {
