@@ -348,8 +348,7 @@ namespace de.norrilin.welsalor
                     // its entry and the false result remain.
                     if ((DocumentUri != null) && (AppContext != null))
                     {
-                        Android.Net.Uri WhereUri = DocumentUri;
-                        AppContext.ContentResolver.Delete(WhereUri, null, null);
+                        AppContext.ContentResolver.Delete(DocumentUri, null, null);
                     }
 
                 }
@@ -446,9 +445,9 @@ namespace de.norrilin.welsalor
                 long FileLength = 0;
                 // FileInfo.Length throws FileNotFoundException for a missing file, and this call
                 // is outside the try.
-                System.IO.FileInfo? XMLFileInfo = new System.IO.FileInfo(FullFilename);
-                if (XMLFileInfo != null)
-                    FileLength = XMLFileInfo.Length;
+                System.IO.FileInfo? fileInfo = new System.IO.FileInfo(FullFilename);
+                if (fileInfo != null)
+                    FileLength = fileInfo.Length;
 
                 if (AppContext != null)
                 {

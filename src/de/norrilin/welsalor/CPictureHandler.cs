@@ -213,7 +213,7 @@ namespace de.norrilin.welsalor
         {
 
             bool OK = false;
-            Android.Net.Uri Uril = null;
+            Android.Net.Uri DocumentUri = null;
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
@@ -221,7 +221,7 @@ namespace de.norrilin.welsalor
                 {
                     // URI holen
                     int i = 0;
-                    Uril = null;
+                    DocumentUri = null;
                     DocumentData templateData;
                     // The last entry with a matching path sets the URI that gets deleted.
                     do
@@ -229,20 +229,19 @@ namespace de.norrilin.welsalor
                         templateData = DocumentList.ElementAt(i);
                         if (templateData.FullFilename == FullFilename)
                         {
-                            Uril = Android.Net.Uri.Parse(string.Format("content:{0:s}", templateData.Uri));
+                            DocumentUri = Android.Net.Uri.Parse(string.Format("content:{0:s}", templateData.Uri));
                         }
                         i++;
                     }
                     while (i < DocumentList.Count);
 
-                    if (Uril != null)
+                    if (DocumentUri != null)
                     {
 
                         if (AppContext != null)
                         {
-                            var UriFull = Uril;
                             // Datei löschen
-                            AppContext.ContentResolver.Delete(UriFull, null, null);
+                            AppContext.ContentResolver.Delete(DocumentUri, null, null);
                             OK = true;
                         }
 
@@ -319,7 +318,7 @@ namespace de.norrilin.welsalor
         {
 
             bool OK = false;
-            Android.Net.Uri Uril = null;
+            Android.Net.Uri DocumentUri = null;
 
             // HACK
             // Falls schon vorhanden, Datei erst löschen 
@@ -383,32 +382,32 @@ namespace de.norrilin.welsalor
                     try
                     {
 
-                        Uril = contentResolver.Insert(MediaStore.Downloads.ExternalContentUri, values);
+                        DocumentUri = contentResolver.Insert(MediaStore.Downloads.ExternalContentUri, values);
 
                         using Stream readStream = System.IO.File.Open(FullFilename, FileMode.Open);
                         if (readStream != null)
                         {
-                            using Stream writeStream = contentResolver.OpenOutputStream(Uril);
+                            using Stream writeStream = contentResolver.OpenOutputStream(DocumentUri);
 
                             if (writeStream != null)
                             {
                                 BinaryWriter bw = new BinaryWriter(writeStream);
                                 // Copies the file in blocks of 10 KB until Read returns 0.
                                 byte[] buffer = new byte[10 * 1024];
-                                int num = 0;
+                                int readcount = 0;
                                 if (bw != null)
                                 {
                                     do
                                     {
-                                        num = readStream.Read(buffer, 0, 10 * 1024);
+                                        readcount = readStream.Read(buffer, 0, 10 * 1024);
 
-                                        if (num > 0)
+                                        if (readcount > 0)
                                         {
-                                            bw.Write(buffer, 0, num);
+                                            bw.Write(buffer, 0, readcount);
                                         }
 
                                     }
-                                    while (num > 0);
+                                    while (readcount > 0);
 
                                     bw.Close();
                                     bw.DisposeAsync();
@@ -459,10 +458,10 @@ namespace de.norrilin.welsalor
                 DocumentData listData;
                 listData.FullFilename = FullFilename;
                 listData.FileName = Filename;
-                if (Uril != null)
+                if (DocumentUri != null)
                 {
                     // Wir verwenden nur den 2. Teil des URI (content://media/external/file/85939)
-                    listData.Uri = Uril.SchemeSpecificPart;
+                    listData.Uri = DocumentUri.SchemeSpecificPart;
                 }
                 else
                 {
