@@ -25,7 +25,7 @@ public class CAES
         cipher.Init(CipherMode.DecryptMode, SecretKey);
     }
 
-    private void DisposKey()
+    private void DisposeKey()
     {
         if (SecretKey != null)
         {
@@ -57,14 +57,14 @@ public class CAES
         if (keystring != null)
         {
             byte[] keybytes = StringToBin(keystring, false);
-            return Decrypt(EncryptedData, (ushort)16, (ushort)16, keybytes);
+            return Decrypt(EncryptedData, 16, 16, keybytes);
         }
         return new byte[1];
     }
 
     public byte[] DecryptBlock(byte[] EncryptedData, byte[] keybytes) //method without outputbuffer
     {
-        return Decrypt(EncryptedData, (ushort)16, (ushort)16, keybytes);
+        return Decrypt(EncryptedData, 16, 16, keybytes);
     }
 
     public void DecryptBinary(byte[] EncryptedData, ushort EncryptedDataLength, byte[] Plaintext, ref ushort PlainTextLength, byte[] keybytes)
@@ -271,16 +271,16 @@ public class CAES
 
     public byte[] EncryptBlock(byte[] Plaintext, string keystring)
     {
-        byte[] CrytpData = new byte[16];
+        byte[] CryptData = new byte[16];
         if (keystring != null)
         {
             SecretKeySpec newSecretKey = new SecretKeySpec(StringToBin(keystring, false), "AES");
             cipher.Init(CipherMode.EncryptMode, newSecretKey);
-            ushort outputLen = (ushort)cipher.Update(Plaintext, 0, 16, CrytpData, 0);
-            outputLen += (ushort)cipher.DoFinal(CrytpData, outputLen);
+            ushort outputLen = (ushort)cipher.Update(Plaintext, 0, 16, CryptData, 0);
+            outputLen += (ushort)cipher.DoFinal(CryptData, outputLen);
             newSecretKey.Dispose();
         }
-        return CrytpData;
+        return CryptData;
     }
 
     public byte[] Encrypt(byte[] PlaintextBin, ushort PlaintextLength, ref ushort CypherDataLength, byte[] keybytes)
@@ -422,7 +422,7 @@ public class CAES
         byte[] encryptbuffer = new byte[1024];
         System.IO.Stream fileStreamin = null;
         System.IO.Stream fileStreamout = null;
-        ushort FlagEnd = 0;
+        ushort DataLength = 0;
         ulong DatasizeReconstructed = 0;
         ulong Datasize = 0;
         ushort size;
@@ -443,7 +443,7 @@ public class CAES
                         DatasizeReconstructed = 0;
                         size = (ushort)fileStreamin.Read(buffer, 0, 16);
 
-                        byte[] encryptHeader = Decrypt(buffer, size, ref FlagEnd);
+                        byte[] encryptHeader = Decrypt(buffer, size, ref DataLength);
 
                         byte[] HeaderSize = new byte[8];
 
@@ -458,13 +458,13 @@ public class CAES
                             size = (ushort)fileStreamin.Read(buffer, 0, 1024);
                             if (size > 0)
                             {
-                                encryptbuffer = Decrypt(buffer, size, ref FlagEnd);
-                                if ((DatasizeReconstructed + FlagEnd) > Datasize)
+                                encryptbuffer = Decrypt(buffer, size, ref DataLength);
+                                if ((DatasizeReconstructed + DataLength) > Datasize)
                                 {
-                                    FlagEnd = (ushort)(Datasize - DatasizeReconstructed);
+                                    DataLength = (ushort)(Datasize - DatasizeReconstructed);
                                 }
-                                binWriter.Write(encryptbuffer, 0, FlagEnd);
-                                DatasizeReconstructed += FlagEnd;
+                                binWriter.Write(encryptbuffer, 0, DataLength);
+                                DatasizeReconstructed += DataLength;
                             }
                         } while (size > 0);
 
@@ -476,7 +476,7 @@ public class CAES
                 }
                 fileStreamin.Close();
             }
-            DisposKey();
+            DisposeKey();
         }
         catch (Exception exp)
         {
@@ -493,7 +493,7 @@ public class CAES
         byte[] encryptbuffer = new byte[1024];
         System.IO.Stream fileStreamin = null;
         System.IO.Stream fileStreamout = null;
-        ushort size, FlagEnd = 0;
+        ushort size, DataLength = 0;
         long Datasize = 0;
 
         try
@@ -515,7 +515,7 @@ public class CAES
                         }
 
                         byte[] Header = BitConverter.GetBytes(Datasize); //write datasize as 64bit value
-                        byte[] encryptHeader = Encrypt(Header, (ushort)8, ref FlagEnd); //encrypt header, always 16 bytes
+                        byte[] encryptHeader = Encrypt(Header, 8, ref DataLength); //encrypt header, always 16 bytes
 
                         for (int i = 0; i < 16; i++)
                         {
@@ -532,8 +532,8 @@ public class CAES
                             size = (ushort)fileStreamin.Read(buffer, 0, 1024);
                             if (size > 0)
                             {
-                                encryptbuffer = Encrypt(buffer, size, ref FlagEnd);
-                                binWriter.Write(encryptbuffer, 0, FlagEnd);
+                                encryptbuffer = Encrypt(buffer, size, ref DataLength);
+                                binWriter.Write(encryptbuffer, 0, DataLength);
                             }
                         } while (size > 0);
 
@@ -545,7 +545,7 @@ public class CAES
                 }
                 fileStreamin.Close();
             }
-            DisposKey();
+            DisposeKey();
         }
         catch (Exception exp)
         {
@@ -661,7 +661,7 @@ public class CAES
 
         for (ushort i = 0; i < length; i++)
         {
-            Result += string.Format("{0:x2}", (ushort)(value[i]));
+            Result += string.Format("{0:x2}", value[i]);
         }
 
         return Result;

@@ -38,7 +38,6 @@ namespace EVBERA
 
                     if (ZIPStream != null)
                     {
-                        Java.IO.ByteArrayOutputStream   BAOutputStream  = new Java.IO.ByteArrayOutputStream();
                         ZipEntry                        ZIPEntry;
 
                         byte[]                  Buffer          = new byte[1024];
@@ -111,16 +110,16 @@ namespace EVBERA
 
             try
             {
-                FileStream  ZIPFile1    = File.Open(ZIPFile, FileMode.Create, FileAccess.Write);
+                FileStream  ZipFileStream    = File.Open(ZIPFile, FileMode.Create, FileAccess.Write);
 
-                if (ZIPFile1 != null)
+                if (ZipFileStream != null)
                 {   
                     try
                     {
                         // ZipOutputStream writes the central directory only when it is closed, so
-                        // ZipOS.Close has to run before ZIPFile1.Close or the archive is
+                        // ZipOS.Close has to run before ZipFileStream.Close or the archive is
                         // incomplete.
-                        ZipOutputStream         ZipOS       = new ZipOutputStream(ZIPFile1);
+                        ZipOutputStream         ZipOS       = new ZipOutputStream(ZipFileStream);
 
                         if (ZipOS != null)
                         {   // *** Create ZIP entry ***
@@ -169,7 +168,7 @@ namespace EVBERA
 
                     // Reached after the inner catch too, so the file handle is released even when
                     // zipping fails.
-                    ZIPFile1.Close();
+                    ZipFileStream.Close();
                 }
             }
             catch(Exception ex)

@@ -32,13 +32,6 @@ namespace Java.IO
         public string Path => AbsolutePath;
         public override string ToString() => AbsolutePath;
     }
-
-    public class ByteArrayOutputStream : Java.Lang.Object
-    {
-        readonly System.IO.MemoryStream buffer = new System.IO.MemoryStream();
-        public void Write(byte[] b, int off, int len) { buffer.Write(b, off, len); }
-        public byte[] ToByteArray() => buffer.ToArray();
-    }
 }
 
 namespace Java.Util
