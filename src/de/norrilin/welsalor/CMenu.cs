@@ -53,11 +53,11 @@ namespace de.norrilin.welsalor
             if (pButtonScanQR != null && pButtonScanQRText != null)
             {
                 // Click and long click both trigger the same action.
-                pButtonScanQR.Click += (e,packedline) =>
+                pButtonScanQR.Click += (e,i) =>
                 {
                     ButtonScanQRClicked();
                 };
-                pButtonScanQR.LongClick += (e,packedline) =>
+                pButtonScanQR.LongClick += (e,i) =>
                 {
                     ButtonScanQRClicked();
                 };
@@ -87,11 +87,11 @@ namespace de.norrilin.welsalor
             TextView pButtonAllgemeinText = new TextView(Konfiguration.OperationalData.pMainActivity);
             if (pButtonAllgemein != null && pButtonAllgemeinText != null)
             {
-                pButtonAllgemein.Click += (e,packedline) =>
+                pButtonAllgemein.Click += (e,i) =>
                 {
                     ButtonAllgemeinClicked();
                 };
-                pButtonAllgemein.LongClick += (e,packedline) =>
+                pButtonAllgemein.LongClick += (e,i) =>
                 {
                     ButtonAllgemeinClicked();
                 };
@@ -119,11 +119,11 @@ namespace de.norrilin.welsalor
             TextView pButtonProjekteText = new TextView(Konfiguration.OperationalData.pMainActivity);
             if (pButtonProjekte != null && pButtonProjekteText != null)
             {
-                pButtonProjekte.Click += (e,packedline) =>
+                pButtonProjekte.Click += (e,i) =>
                 {
                     ButtonProjekteClicked();
                 };
-                pButtonProjekte.LongClick += (e,packedline) =>
+                pButtonProjekte.LongClick += (e,i) =>
                 {
                     ButtonProjekteClicked();
                 };
@@ -151,11 +151,11 @@ namespace de.norrilin.welsalor
             TextView pButtonZurueckText = new TextView(Konfiguration.OperationalData.pMainActivity);
             if (pButtonZurueck != null && pButtonZurueckText != null)
             {
-                pButtonZurueck.Click += (e,packedline) =>
+                pButtonZurueck.Click += (e,i) =>
                 {
                     ButtonZurueckClicked();
                 };
-                pButtonZurueck.LongClick += (e,packedline) =>
+                pButtonZurueck.LongClick += (e,i) =>
                 {
                     ButtonZurueckClicked();
                 };
@@ -201,21 +201,21 @@ namespace de.norrilin.welsalor
             // from pRootLayout and pButtonLayout. Without this, re-adding views that still have a
             // parent from an earlier Show would throw.
             Konfiguration.OperationalData.pMainActivity.SetContentView(Resource.Layout.activity_main);
-            ((View)Konfiguration.OperationalData.pRootLayout).SetBackgroundResource(0);
-            ((ViewGroup)Konfiguration.OperationalData.pRootLayout).RemoveAllViews();
-            ((ViewGroup)Konfiguration.OperationalData.pButtonLayout).RemoveAllViews();
-            ((ViewGroup)Konfiguration.OperationalData.pRootLayout).AddView(pUeberschriftText, UeberschriftTextParams);
-            ((ViewGroup)Konfiguration.OperationalData.pButtonLayout).AddView(ScanQRButtonLayout, ScanQRButtonLayoutParams);
-            ((ViewGroup)Konfiguration.OperationalData.pButtonLayout).AddView(AllgemeinButtonLayout, AllgemeinButtonLayoutParams);
-            ((ViewGroup)Konfiguration.OperationalData.pButtonLayout).AddView(ProjekteButtonLayout, ProjekteButtonLayoutParams);
-            ((ViewGroup)Konfiguration.OperationalData.pButtonLayout).AddView(ZurueckButtonLayout, ZurueckButtonLayoutParams);
+            Konfiguration.OperationalData.pRootLayout.SetBackgroundResource(0);
+            Konfiguration.OperationalData.pRootLayout.RemoveAllViews();
+            Konfiguration.OperationalData.pButtonLayout.RemoveAllViews();
+            Konfiguration.OperationalData.pRootLayout.AddView(pUeberschriftText, UeberschriftTextParams);
+            Konfiguration.OperationalData.pButtonLayout.AddView(ScanQRButtonLayout, ScanQRButtonLayoutParams);
+            Konfiguration.OperationalData.pButtonLayout.AddView(AllgemeinButtonLayout, AllgemeinButtonLayoutParams);
+            Konfiguration.OperationalData.pButtonLayout.AddView(ProjekteButtonLayout, ProjekteButtonLayoutParams);
+            Konfiguration.OperationalData.pButtonLayout.AddView(ZurueckButtonLayout, ZurueckButtonLayoutParams);
             RelativeLayout.LayoutParams pLinearLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             pLinearLayoutParams.AddRule(LayoutRules.CenterHorizontal);
-            ((ViewGroup)Konfiguration.OperationalData.pRootLayout).AddView(Konfiguration.OperationalData.pButtonLayout, pLinearLayoutParams);
+            Konfiguration.OperationalData.pRootLayout.AddView(Konfiguration.OperationalData.pButtonLayout, pLinearLayoutParams);
             // The root layout becomes the content view, and its background is set again after the
             // views are attached.
             Konfiguration.OperationalData.pMainActivity.SetContentView(Konfiguration.OperationalData.pRootLayout);
-            ((View)Konfiguration.OperationalData.pRootLayout).SetBackgroundResource(Resource.Drawable.background);
+            Konfiguration.OperationalData.pRootLayout.SetBackgroundResource(Resource.Drawable.background);
         }// Show
         // ----------------------------------------------------------------------------------------------------------------
         private async void StartQRScanner()
@@ -324,7 +324,7 @@ namespace de.norrilin.welsalor
                                     {
                                         var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
                                         alert.SetTitle(Konfiguration.OperationalData.Sprache.Error_TooManyProjects);
-                                        alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (ees, ess) => { });
+                                        alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => { });
                                         alert.Show();
                                     });
                                 }
@@ -357,7 +357,7 @@ namespace de.norrilin.welsalor
                             var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
                             alert.SetTitle(Konfiguration.OperationalData.Sprache.Menu_QRCodeScanned);
                             // Confirming the success dialog opens the projects page.
-                            alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (ees, ess) => { Konfiguration.OperationalData.Menu.StartQRScannerCallback(); });
+                            alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => { Konfiguration.OperationalData.Menu.StartQRScannerCallback(); });
                             alert.Show();
                         });
                     }
@@ -367,7 +367,7 @@ namespace de.norrilin.welsalor
                         {
                             var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
                             alert.SetTitle(Konfiguration.OperationalData.Sprache.Error_QRCodeScanFailed);
-                            alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (ees, ess) => { });
+                            alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => { });
                             alert.Show();
                         });
 
@@ -382,7 +382,7 @@ namespace de.norrilin.welsalor
                 {
                     var alert = new AlertDialog.Builder(Konfiguration.OperationalData.pMainActivity);
                     alert.SetTitle(Konfiguration.OperationalData.Sprache.Error_QRCodeScanFailed);
-                    alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (ees, ess) => { });
+                    alert.SetPositiveButton(Konfiguration.OperationalData.Sprache.Button_OK, (see, ess) => { });
                     alert.Show();
                 });
             }

@@ -57,10 +57,9 @@ namespace de.norrilin.welsalor
 
                 UeberschriftEnableTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 UeberschriftEnableTextParams.AddRule(LayoutRules.CenterHorizontal);
-                int margintop3 = Konfiguration.OperationalData.ScreenHeight * 3 / 100;
-                int margintop = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
-                // The left margin is 10% of the width and the top margin is 3% of the height.
-                UeberschriftEnableTextParams.SetMargins(margintop, margintop3, 0, 0);
+                int margintop = Konfiguration.OperationalData.ScreenHeight * 3 / 100;
+                int marginleft = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
+                UeberschriftEnableTextParams.SetMargins(marginleft, margintop, 0, 0);
             }
 
             pProjektnameText = new TextView(Konfiguration.OperationalData.pMainActivity);
@@ -75,9 +74,9 @@ namespace de.norrilin.welsalor
                 ProjektnameTextParams.AddRule(LayoutRules.CenterHorizontal);
                 // The name sits 25% of the screen height from the top, for example 500 px on a
                 // 2000 px screen.
-                int margintopTestText = Konfiguration.OperationalData.ScreenHeight * 25 / 100;
-                int margintopTestTextX = Konfiguration.OperationalData.ScreenWidth * 5 / 100;
-                ProjektnameTextParams.SetMargins(margintopTestTextX, margintopTestText, 0, 0);
+                int margintop = Konfiguration.OperationalData.ScreenHeight * 25 / 100;
+                int marginleft = Konfiguration.OperationalData.ScreenWidth * 5 / 100;
+                ProjektnameTextParams.SetMargins(marginleft, margintop, 0, 0);
             }
 
             ImageButton ButtonDelete1 = new ImageButton(Konfiguration.OperationalData.pMainActivity);
@@ -145,9 +144,9 @@ namespace de.norrilin.welsalor
                 ButtonCancel.SetImageResource(Resource.Drawable.buttonempty);
                 ButtonCancel.Background = null;
 
-                RelativeLayout.LayoutParams ButtonCancelReparam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                ButtonCancelReparam.AddRule(LayoutRules.CenterHorizontal);
-                ButtonCancelReparam.AddRule(LayoutRules.CenterVertical);
+                RelativeLayout.LayoutParams ButtonCancelParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                ButtonCancelParam.AddRule(LayoutRules.CenterHorizontal);
+                ButtonCancelParam.AddRule(LayoutRules.CenterVertical);
 
 
 
@@ -155,17 +154,17 @@ namespace de.norrilin.welsalor
                 ButtonCancelText.Text = Konfiguration.OperationalData.Sprache.Button_Cancel;
                 ButtonCancelText.SetTextColor(Android.Graphics.Color.ParseColor("#FF0000"));
 
-                RelativeLayout.LayoutParams ButtonCancelReparamText = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                ButtonCancelReparamText.AddRule(LayoutRules.CenterHorizontal);
-                ButtonCancelReparamText.AddRule(LayoutRules.CenterVertical);
+                RelativeLayout.LayoutParams ButtonCancelTextParam = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                ButtonCancelTextParam.AddRule(LayoutRules.CenterHorizontal);
+                ButtonCancelTextParam.AddRule(LayoutRules.CenterVertical);
 
                 CancelButtonLayout = new RelativeLayout(Konfiguration.OperationalData.pMainActivity)
                 {
                     LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent),
                 };
 
-                CancelButtonLayout.AddView(ButtonCancel, ButtonCancelReparam);
-                CancelButtonLayout.AddView(ButtonCancelText, ButtonCancelReparamText);
+                CancelButtonLayout.AddView(ButtonCancel, ButtonCancelParam);
+                CancelButtonLayout.AddView(ButtonCancelText, ButtonCancelTextParam);
 
 
                 CancelButtonLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
