@@ -102,8 +102,8 @@ namespace de.norrilin.welsalor
                 UeberschriftEnableTextParams.AddRule(LayoutRules.CenterHorizontal);
                 // Integer arithmetic truncates: with ScreenWidth 1080 the left margin is 1080 * 10
                 // / 100 = 108 px.
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 3) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 10) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 3 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
                 UeberschriftEnableTextParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
             }
 
@@ -120,8 +120,8 @@ namespace de.norrilin.welsalor
                 // are placed two percent higher, at 13, 23, 33 and 43, so each field's top sits
                 // above its label's top. With ScreenHeight 2000 this is 300 px for the label and
                 // 260 px for the field.
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 15) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 5) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 15 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 5 / 100;
                 ProjektnameTextParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
             }
 
@@ -139,8 +139,8 @@ namespace de.norrilin.welsalor
                 // they end 2 percent short of the right edge. With width 1080: start at 540, width
                 // 518.
                 pEditProjektname.SetWidth((int)((Konfiguration.OperationalData.ScreenWidth * 4.8) / 10));
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 13) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 50) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 13 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 50 / 100;
                 ProjektnameEditLayoutParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
                 pEditProjektname.Visibility = ViewStates.Visible;
             }
@@ -154,8 +154,8 @@ namespace de.norrilin.welsalor
                 pUsernameText.SetTextSize(ComplexUnitType.Px, Konfiguration.OperationalData.ScreenHeight * 2 / 100);
                 pUsernameText.SetTextColor(Color.ParseColor("#ffaa00"));
                 UsernameTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 25) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 5) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 25 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 5 / 100;
                 UsernameTextParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
             }
 
@@ -169,8 +169,8 @@ namespace de.norrilin.welsalor
                 pEditUsername.SetFilters(new Android.Text.IInputFilter[] { new Android.Text.InputFilterLengthFilter(30) });
                 UsernameEditLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 pEditUsername.SetWidth((int)((Konfiguration.OperationalData.ScreenWidth * 4.8) / 10));
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 23) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 50) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 23 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 50 / 100;
                 UsernameEditLayoutParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
                 pEditUsername.Visibility = ViewStates.Visible;
             }
@@ -184,8 +184,8 @@ namespace de.norrilin.welsalor
                 pPasswortText.SetTextSize(ComplexUnitType.Px, Konfiguration.OperationalData.ScreenHeight * 2 / 100);
                 pPasswortText.SetTextColor(Color.ParseColor("#ffaa00"));
                 PasswortTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 35) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 5) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 35 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 5 / 100;
                 PasswortTextParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
             }
 
@@ -199,8 +199,8 @@ namespace de.norrilin.welsalor
                 pEditPasswort.SetFilters(new Android.Text.IInputFilter[] { new Android.Text.InputFilterLengthFilter(30) });
                 PasswortEditLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 pEditPasswort.SetWidth((int)((Konfiguration.OperationalData.ScreenWidth * 4.8) / 10));
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 33) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 50) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 33 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 50 / 100;
                 PasswortEditLayoutParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
                 pEditPasswort.Visibility = ViewStates.Visible;
             }
@@ -214,8 +214,8 @@ namespace de.norrilin.welsalor
                 pRootpathText.SetTextSize(ComplexUnitType.Px, Konfiguration.OperationalData.ScreenHeight * 2 / 100);
                 pRootpathText.SetTextColor(Color.ParseColor("#ffaa00"));
                 RootpathTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 45) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 5) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 45 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 5 / 100;
                 RootpathTextParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
             }
 
@@ -236,8 +236,8 @@ namespace de.norrilin.welsalor
                 pEditRootpath.LongClickable = false;
                 pEditRootpath.SetCursorVisible(false);
                 pEditRootpath.SetWidth((int)((Konfiguration.OperationalData.ScreenWidth * 4.8) / 10));
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 43) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 50) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 43 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 50 / 100;
                 RootpathEditLayoutParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
                 pEditRootpath.Visibility = ViewStates.Visible;
             }
@@ -251,8 +251,8 @@ namespace de.norrilin.welsalor
                 pFehlerText.SetTextSize(ComplexUnitType.Px, Konfiguration.OperationalData.ScreenHeight * 2 / 100);
                 pFehlerText.SetTextColor(Color.ParseColor("#FFAA00"));
                 FehlerTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                int Margin = (int)(Konfiguration.OperationalData.ScreenHeight * 65) / 100;
-                int CalcWidthMargin = (int)(Konfiguration.OperationalData.ScreenWidth * 40) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenHeight * 65 / 100;
+                int CalcWidthMargin = Konfiguration.OperationalData.ScreenWidth * 40 / 100;
                 FehlerTextParams.SetMargins(CalcWidthMargin, Margin, 0, 0);
             }
 
@@ -265,10 +265,9 @@ namespace de.norrilin.welsalor
                 pSearchFolderButton.Click += (e, i) => ButtonSearchFolderClicked();
                 SearchFolderButtonLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 SearchFolderButtonLayoutParams.AddRule(LayoutRules.AlignParentRight);
-                // Despite its name, this top margin comes from ScreenHeight (50 percent). The
-                // button is pinned to the right edge by AlignParentRight.
-                int WidthMargin = (int)(Konfiguration.OperationalData.ScreenHeight * 50) / 100;
-                SearchFolderButtonLayoutParams.SetMargins(0, WidthMargin, 0, 0);
+                // The button is pinned to the right edge by AlignParentRight.
+                int HeightMargin = Konfiguration.OperationalData.ScreenHeight * 50 / 100;
+                SearchFolderButtonLayoutParams.SetMargins(0, HeightMargin, 0, 0);
 
             }
 
@@ -302,10 +301,7 @@ namespace de.norrilin.welsalor
                 PingButtonLayout.AddView(PingText, RelPingTextLayoutParams);
                 PingButtonLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 PingButtonLayoutParams.AddRule(LayoutRules.AlignParentLeft);
-                // This value is not passed to SetMargins. Only the top margin of 55 percent is
-                // applied.
-                int WidthMargin = Konfiguration.OperationalData.ScreenWidth / 10;
-                int HeightMargin = (int)(Konfiguration.OperationalData.ScreenHeight * 55) / 100;
+                int HeightMargin = Konfiguration.OperationalData.ScreenHeight * 55 / 100;
                 PingButtonLayoutParams.SetMargins(0, HeightMargin, 0, 0);
             }
 
@@ -320,8 +316,8 @@ namespace de.norrilin.welsalor
                 PingErgebnisTextParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 // This left margin is 40 percent of ScreenWidth. It is computed as * 4 / 10,
                 // unlike the * N / 100 used elsewhere.
-                int Margin = (int)(Konfiguration.OperationalData.ScreenWidth * 4) / 10;
-                int HeightMargin = (int)(Konfiguration.OperationalData.ScreenHeight * 63) / 100;
+                int Margin = Konfiguration.OperationalData.ScreenWidth * 4 / 10;
+                int HeightMargin = Konfiguration.OperationalData.ScreenHeight * 63 / 100;
                 PingErgebnisTextParams.SetMargins(Margin, HeightMargin, 0, 0);
             }
 
@@ -350,8 +346,7 @@ namespace de.norrilin.welsalor
                 SaveButtonLayout.AddView(SaveText, RelSaveTextLayoutParams);
                 SaveButtonLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 SaveButtonLayoutParams.AddRule(LayoutRules.AlignParentLeft);
-                int WidthMargin = Konfiguration.OperationalData.ScreenWidth / 10;
-                int HeightMargin = (int)(Konfiguration.OperationalData.ScreenHeight * 75) / 100;
+                int HeightMargin = Konfiguration.OperationalData.ScreenHeight * 75 / 100;
                 SaveButtonLayoutParams.SetMargins(0, HeightMargin, 0, 0);
             }
             ImageButton CancelButton = new ImageButton(Konfiguration.OperationalData.pMainActivity);
@@ -379,8 +374,7 @@ namespace de.norrilin.welsalor
                 CancelButtonLayout.AddView(CancelText, RelCancelTextLayoutParams);
                 CancelButtonLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 CancelButtonLayoutParams.AddRule(LayoutRules.AlignParentRight);
-                int WidthMargin = Konfiguration.OperationalData.ScreenWidth / 10;
-                int HeightMargin = (int)(Konfiguration.OperationalData.ScreenHeight * 75) / 100;
+                int HeightMargin = Konfiguration.OperationalData.ScreenHeight * 75 / 100;
                 CancelButtonLayoutParams.SetMargins(0, HeightMargin, 0, 0);
             }
         }
@@ -716,9 +710,7 @@ namespace de.norrilin.welsalor
             {
                 if (CheckWriteAccess(pEditRootpath.Text))
                 {
-                    // Despite the name, true here means no other project uses this name. The loop
-                    // sets it to false on the first match.
-                    bool DuplicateProjektname = true;
+                    bool UniqueProjektname = true;
                     if (Konfiguration.KonfigData.NumberProjects > 0)
                     {
                         // Projects are stored in slots 0 to NumberProjects - 1. The current slot is
@@ -728,11 +720,11 @@ namespace de.norrilin.welsalor
                         {
                             if (i != Projektindex && Konfiguration.KonfigData.Projekt[i].Projektname == pEditProjektname.Text)
                             {
-                                DuplicateProjektname = false;
+                                UniqueProjektname = false;
                             }
                         }
                     }
-                    if (DuplicateProjektname)
+                    if (UniqueProjektname)
                     {
                         if (AddingNewProject)
                         {
