@@ -31,7 +31,7 @@ namespace de.norrilin.welsalor
         RelativeLayout.LayoutParams NeuesProjektButtonLayoutParams;
 
         RelativeLayout ZurueckButtonLayout;
-        RelativeLayout.LayoutParams ZurueckButtonButtonLayoutParams;
+        RelativeLayout.LayoutParams ZurueckButtonLayoutParams;
 
         TextView pAnzahlProjekteText;
         RelativeLayout.LayoutParams AnzahlProjekteTextParams;
@@ -216,13 +216,13 @@ namespace de.norrilin.welsalor
                 ZurueckButtonLayout.AddView(ZurueckButton, ZurueckButtonParams);
                 ZurueckButtonLayout.AddView(ZurueckButtonText, ZurueckButtonTextParams);
 
-                ZurueckButtonButtonLayoutParams = new RelativeLayout.LayoutParams(
+                ZurueckButtonLayoutParams = new RelativeLayout.LayoutParams(
                 LinearLayout.LayoutParams.WrapContent,
                 LinearLayout.LayoutParams.WrapContent);
-                ZurueckButtonButtonLayoutParams.AddRule(LayoutRules.AlignParentRight);
+                ZurueckButtonLayoutParams.AddRule(LayoutRules.AlignParentRight);
 
                 int topMargin = Konfiguration.OperationalData.ScreenHeight / 10;
-                ZurueckButtonButtonLayoutParams.SetMargins(0, topMargin, 0, 0);
+                ZurueckButtonLayoutParams.SetMargins(0, topMargin, 0, 0);
 
 
             }
@@ -461,7 +461,7 @@ namespace de.norrilin.welsalor
             Konfiguration.OperationalData.pRootLayout.AddView(pUeberschriftText, UeberschriftTextParams);
 
             Konfiguration.OperationalData.pButtonLayout.AddView(NeuesProjektButtonLayout, NeuesProjektButtonLayoutParams);
-            Konfiguration.OperationalData.pButtonLayout.AddView(ZurueckButtonLayout, ZurueckButtonButtonLayoutParams);
+            Konfiguration.OperationalData.pButtonLayout.AddView(ZurueckButtonLayout, ZurueckButtonLayoutParams);
 
             // The create state is evaluated again because the project count can change through
             // create or delete after Prepare ran. With 3 of 10 projects the button shows as
