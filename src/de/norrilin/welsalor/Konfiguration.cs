@@ -104,9 +104,8 @@ namespace de.norrilin.welsalor
 
             foreach (DirectoryInfo SubDir in folder.GetDirectories())
             {
-                FileSystemInfo info = SubDir;
-                ClearFolder(info.FullName);
-                info.Delete();
+                ClearFolder(SubDir.FullName);
+                SubDir.Delete();
             }
         }
 
@@ -158,7 +157,6 @@ namespace de.norrilin.welsalor
             if ( (KonfigData.BatterieOptimasationAction == false) && (KonfigData.BatterieOptimasationRequest == true) )
             {
                 Intent request = new Intent();
-                string packageName = OperationalData.pMainActivity.PackageName;
                 request.SetAction(Settings.ActionIgnoreBatteryOptimizationSettings);
                 OperationalData.pMainActivity.StartActivity(request);
 

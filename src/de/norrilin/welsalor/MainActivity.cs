@@ -170,7 +170,7 @@ namespace de.norrilin.welsalor
 			Konfiguration.OperationalData.MenuDeleteProjekt.Prepare();
 			Konfiguration.OperationalData.MenuProjektFolder.Prepare();
             
-            Konfiguration.OperationalData.Notification = new NotificationHelper(this, Resource.Drawable.notification_icon, Resource.Drawable.jacylinder64, (int)Android.Graphics.Color.Argb(255, 0, 0, 170), "Just a simple cloud");
+            Konfiguration.OperationalData.Notification = new NotificationHelper(this, Resource.Drawable.notification_icon, Resource.Drawable.jacylinder64, Android.Graphics.Color.Argb(255, 0, 0, 170), "Just a simple cloud");
 
             // Every slot starts as an empty string, so the concatenation in LogOutput never meets
             // a null entry.
@@ -190,9 +190,9 @@ namespace de.norrilin.welsalor
 
                 // The log starts at 5 percent from the top and 10 percent from the left. On
                 // 1080x2000 that is 100 px down and 108 px in.
-                var temp0 = Konfiguration.OperationalData.ScreenHeight * 5 / 100;
-                var temp1 = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
-                LogTextParams.SetMargins(temp1, temp0, 0, 0);
+                var TopMargin = Konfiguration.OperationalData.ScreenHeight * 5 / 100;
+                var LeftMargin = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
+                LogTextParams.SetMargins(LeftMargin, TopMargin, 0, 0);
             }         
 
             // A one-second tick drives the blinking of the service status text. System.Timers
@@ -216,9 +216,9 @@ namespace de.norrilin.welsalor
                 ServiceStatusText.SetTextSize(ComplexUnitType.Px, (float)(Konfiguration.OperationalData.ScreenHeight * 3 / 100));
                 ServiceStatusTextParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.WrapContent);
 
-                var temp0 = Konfiguration.OperationalData.ScreenHeight * 60 / 100;
-                var temp1 = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
-                ServiceStatusTextParams.SetMargins(temp1, temp0, 0, 0);
+                var TopMargin = Konfiguration.OperationalData.ScreenHeight * 60 / 100;
+                var LeftMargin = Konfiguration.OperationalData.ScreenWidth * 10 / 100;
+                ServiceStatusTextParams.SetMargins(LeftMargin, TopMargin, 0, 0);
             }
 
             ServiceButton = new ImageButton(context: this);
@@ -241,9 +241,9 @@ namespace de.norrilin.welsalor
 
                 // 69 percent of the width, for example 745 px on a 1080 px screen. Together with
                 // 56 percent of the height it sits beside the status text at 60 percent.
-                int temp0 = (int)((double)Konfiguration.OperationalData.ScreenWidth / 100 * 69);
-                var temp1 = Konfiguration.OperationalData.ScreenHeight * 56 / 100;
-                ServiceButtonLayoutParams.SetMargins(temp0, temp1, 0, 0);                                
+                int LeftMargin = (int)((double)Konfiguration.OperationalData.ScreenWidth / 100 * 69);
+                var TopMargin = Konfiguration.OperationalData.ScreenHeight * 56 / 100;
+                ServiceButtonLayoutParams.SetMargins(LeftMargin, TopMargin, 0, 0);                                
             }
                         
             //Checkout
@@ -282,9 +282,9 @@ namespace de.norrilin.welsalor
                 // 0.3/10 is 3 percent of the width, for example 32 px on a 1080 px screen.
                 // Checkout sits at 70 percent of the height and Checkin at 84 percent, which forms
                 // a left column.
-                var temp0 = (int)((double)Konfiguration.OperationalData.ScreenWidth * 0.3 / 10);
-                var temp1 = (int)((double)Konfiguration.OperationalData.ScreenHeight * 70 / 100);
-                CheckoutButtonLayoutParams.SetMargins(temp0, temp1, 0, 0);
+                var LeftMargin = (int)((double)Konfiguration.OperationalData.ScreenWidth * 0.3 / 10);
+                var TopMargin = (int)((double)Konfiguration.OperationalData.ScreenHeight * 70 / 100);
+                CheckoutButtonLayoutParams.SetMargins(LeftMargin, TopMargin, 0, 0);
 			}
 
             //Checkin
@@ -319,9 +319,9 @@ namespace de.norrilin.welsalor
                 CheckinButtonLayout.AddView(CheckinText, chki2);                
 
                 CheckinButtonLayoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.WrapContent);
-                var temp0 = (int)((double)Konfiguration.OperationalData.ScreenWidth * 0.3 / 10);
-                var temp1 = (int)((double)Konfiguration.OperationalData.ScreenHeight * 84 / 100);
-                CheckinButtonLayoutParams.SetMargins(temp0, temp1, 0, 0);
+                var LeftMargin = (int)((double)Konfiguration.OperationalData.ScreenWidth * 0.3 / 10);
+                var TopMargin = (int)((double)Konfiguration.OperationalData.ScreenHeight * 84 / 100);
+                CheckinButtonLayoutParams.SetMargins(LeftMargin, TopMargin, 0, 0);
 			}
 
             //Add
@@ -359,8 +359,8 @@ namespace de.norrilin.welsalor
                 // Add and Delete are centred horizontally and use only a top margin, 70 and 84
                 // percent, which forms the middle column.
                 AddFileButtonLayoutParams.AddRule(LayoutRules.CenterHorizontal);
-                var temp1 = (int)((double)Konfiguration.OperationalData.ScreenHeight * 70 / 100);
-                AddFileButtonLayoutParams.SetMargins(0, temp1, 0, 0);
+                var TopMargin = (int)((double)Konfiguration.OperationalData.ScreenHeight * 70 / 100);
+                AddFileButtonLayoutParams.SetMargins(0, TopMargin, 0, 0);
             }
 
             //Delete
@@ -396,8 +396,8 @@ namespace de.norrilin.welsalor
 
                 DeleteFileButtonLayoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.WrapContent);
                 DeleteFileButtonLayoutParams.AddRule(LayoutRules.CenterHorizontal);
-                var temp1 = (int)((double)Konfiguration.OperationalData.ScreenHeight * 84 / 100);
-                DeleteFileButtonLayoutParams.SetMargins(0, temp1, 0, 0);
+                var TopMargin = (int)((double)Konfiguration.OperationalData.ScreenHeight * 84 / 100);
+                DeleteFileButtonLayoutParams.SetMargins(0, TopMargin, 0, 0);
             }
 
             //Menu
@@ -436,9 +436,9 @@ namespace de.norrilin.welsalor
                 MenuButtonLayoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.WrapContent);
                 // 6.5/10 is 65 percent of the width, for example 702 px on a 1080 px screen, which
                 // forms the right column for Menu and Help.
-                var temp0 = (int)((double)Konfiguration.OperationalData.ScreenWidth * 6.5 / 10);
-                var temp1 = (int)((double)Konfiguration.OperationalData.ScreenHeight * 70 / 100);
-                MenuButtonLayoutParams.SetMargins(temp0, temp1, 0, 0);
+                var LeftMargin = (int)((double)Konfiguration.OperationalData.ScreenWidth * 6.5 / 10);
+                var TopMargin = (int)((double)Konfiguration.OperationalData.ScreenHeight * 70 / 100);
+                MenuButtonLayoutParams.SetMargins(LeftMargin, TopMargin, 0, 0);
 			}
 
             //Help
@@ -473,9 +473,9 @@ namespace de.norrilin.welsalor
                 HelpButtonLayout.AddView(HelpText, hlp2);
 
                 HelpButtonLayoutParams = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.WrapContent);
-                var temp0 = (int)((double)Konfiguration.OperationalData.ScreenWidth * 6.5 / 10);
-                var temp1 = (int)((double)Konfiguration.OperationalData.ScreenHeight * 84 / 100);
-                HelpButtonLayoutParams.SetMargins(temp0, temp1, 0, 0);
+                var LeftMargin = (int)((double)Konfiguration.OperationalData.ScreenWidth * 6.5 / 10);
+                var TopMargin = (int)((double)Konfiguration.OperationalData.ScreenHeight * 84 / 100);
+                HelpButtonLayoutParams.SetMargins(LeftMargin, TopMargin, 0, 0);
 			}
 
             // Permissions are checked again after the views exist, because ShowMain needs them.
@@ -487,12 +487,12 @@ namespace de.norrilin.welsalor
 
                 // The receiver is registered at runtime for boot, package-replaced and screen-on
                 // broadcasts. It is registered on every OnCreate and never unregistered here.
-                BroadcastReceiver BatterieStausChanged = new JASCReceiver();
-                IntentFilter BatteryStausChangedFilter = new IntentFilter();
-                BatteryStausChangedFilter.AddAction(Intent.ActionBootCompleted);
-                BatteryStausChangedFilter.AddAction(Intent.ActionMyPackageReplaced);
-                BatteryStausChangedFilter.AddAction(Intent.ActionScreenOn);
-                RegisterReceiver(BatterieStausChanged, BatteryStausChangedFilter);
+                BroadcastReceiver Receiver = new JASCReceiver();
+                IntentFilter ReceiverFilter = new IntentFilter();
+                ReceiverFilter.AddAction(Intent.ActionBootCompleted);
+                ReceiverFilter.AddAction(Intent.ActionMyPackageReplaced);
+                ReceiverFilter.AddAction(Intent.ActionScreenOn);
+                RegisterReceiver(Receiver, ReceiverFilter);
 
                 this.ShowMain(false);
             }
