@@ -820,7 +820,7 @@ namespace EVBERA
         /// Returns Object's name when a node of that name exists among Node and its later siblings,
         /// otherwise an empty string. Callers only check whether the length is greater than zero.
         /// </summary>
-        private string GetNodeValue(
+        private string GetNodeName(
             string  Object,
             XmlNode Node)
         {   string      Res = "";
@@ -878,7 +878,7 @@ namespace EVBERA
             XmlNode CurrentNode)
         {   bool    Res     = false;
 
-            if (GetNodeValue(Object, CurrentNode.FirstChild).Length > 0)
+            if (GetNodeName(Object, CurrentNode.FirstChild).Length > 0)
             {   Res     = UpdateNodeValue(Object, Value, CurrentNode.FirstChild);
             }
             else    // key node not found

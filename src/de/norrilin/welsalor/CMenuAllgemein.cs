@@ -441,7 +441,6 @@ namespace de.norrilin.welsalor
 				// 80% of the screen height down, inside the shared button layout.
 				SaveButtonLayoutParams.AddRule(LayoutRules.AlignParentLeft);
 
-				int WidthButtonMargin = (Konfiguration.OperationalData.ScreenWidth / 10);
 				int HeightButtonMargin = (int)(Konfiguration.OperationalData.ScreenHeight*8.0 / 10.0);
 				SaveButtonLayoutParams.SetMargins(0, HeightButtonMargin, 0, 0);
 			}

@@ -516,13 +516,13 @@ namespace de.norrilin.welsalor
                     return false;
                 }
             }
-            string GlobalKey = MD5.Generate(Konfiguration.OperationalData.SecretData.GlobalKey ?? "");
+            string GlobalKeyMD5 = MD5.Generate(Konfiguration.OperationalData.SecretData.GlobalKey ?? "");
             string Nonce = RandomNumberGenerator.GetHexString(32, true);
-            string[] Antwort = Anfrage("SESSION\n" + AES.EncryptToHex("SESSION " + Nonce, GlobalKey));
+            string[] Antwort = Anfrage("SESSION\n" + AES.EncryptToHex("SESSION " + Nonce, GlobalKeyMD5));
             string Klartext = "";
             if ((Antwort != null) && (Antwort[0] == "OK") && (Antwort.Length >= 2))
             {
-                Klartext = AES.DecryptFromHex(Antwort[1], GlobalKey);
+                Klartext = AES.DecryptFromHex(Antwort[1], GlobalKeyMD5);
             }
             if ((Klartext.Length != 64) || !Klartext.StartsWith(Nonce))
             {

@@ -1735,16 +1735,6 @@ namespace de.norrilin.welsalor
         {
             bool Erfolg = false;
 
-            //Project full path name
-            if (Foldername == "RootFolder")
-            {
-                String Str = String.Format("{0:s}/{1:s}", Rootpath, Filename);
-            }
-            else
-            {
-                String Str = String.Format("{0:s}/{1:s}/{2:s}", Rootpath, Foldername, Filename);
-            }
-
             try
             {
                 String ClientTimeLow = "";

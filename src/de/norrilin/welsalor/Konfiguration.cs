@@ -72,8 +72,8 @@ namespace de.norrilin.welsalor
         /// </summary>
         public static void SetPath(Context context)
         {
-            Java.IO.File[] test = context.GetExternalMediaDirs();
-            OperationalData.StorageDirectoryPath = test[0].AbsolutePath + "/";
+            Java.IO.File[] Dirs = context.GetExternalMediaDirs();
+            OperationalData.StorageDirectoryPath = Dirs[0].AbsolutePath + "/";
             OperationalData.StorageDirectoryLogs = OperationalData.StorageDirectoryPath + "logs";
             OperationalData.StorageDirectoryConfig = OperationalData.StorageDirectoryPath + "config";
 
@@ -86,8 +86,8 @@ namespace de.norrilin.welsalor
                 OperationalData.StorageDirectoryProjects = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/WelsaLor";
             }
 
-            test = context.GetExternalCacheDirs();
-            OperationalData.StorageDirectoryTemp = test[0].AbsolutePath;
+            Dirs = context.GetExternalCacheDirs();
+            OperationalData.StorageDirectoryTemp = Dirs[0].AbsolutePath;
         }
 
         /// <summary>
