@@ -146,7 +146,7 @@ namespace de.norrilin.welsalor
             }
             else
             {
-                Fehlertext = Konfiguration.OperationalData.Sprache.Error_RelayserverUnableSetIdentifier;
+                Fehlertext = Konfiguration.OperationalData.Sprache.Error_UnableConnectRelayserver;
             }
         }
 
@@ -511,7 +511,7 @@ namespace de.norrilin.welsalor
                 string[] RelayAntwort = Anfrage("RELAY\n" + RelayKennung);
                 if ((RelayAntwort == null) || (RelayAntwort[0] != "OK"))
                 {
-                    Fehlertext = Konfiguration.OperationalData.Sprache.Error_UnableConnectRelayserver;
+                    Fehlertext = Konfiguration.OperationalData.Sprache.Error_RelayserverUnableSetIdentifier;
                     Trennen();
                     return false;
                 }

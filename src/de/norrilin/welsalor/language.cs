@@ -103,8 +103,8 @@ namespace de.norrilin.welsalor
 		public string Error_NoWriteAccess;
 		public string Error_FailedScheduleJob;
 		public string Error_ServerReScanFailed;
-		public string Error_RelayserverUnableSetIdentifier;
 		public string Error_UnableConnectRelayserver;
+		public string Error_RelayserverUnableSetIdentifier;
 		public string Error_QRCodeScanFailed;
 		public string Error_TooManyProjects;
 		public string Error_InvalidConfig;
@@ -254,8 +254,8 @@ namespace de.norrilin.welsalor
 				// Like the rescan-started text, this one ends with "für Projekt" so the project
 				// name can be appended.
 				Error_ServerReScanFailed = "Server Rescan gescheitert für Projekt";
-				Error_RelayserverUnableSetIdentifier = "Verbindung mit Relay-Service gescheitert";
-				Error_UnableConnectRelayserver = "Kann Maschinen-Kennung nicht an Relay-Service senden";
+				Error_UnableConnectRelayserver = "Verbindung mit Relay-Service gescheitert";
+				Error_RelayserverUnableSetIdentifier = "Kann Maschinen-Kennung nicht an Relay-Service senden";
 				Error_QRCodeScanFailed = "Fehler beim Scannen des QR-Codes";
 				Error_TooManyProjects = "Zu viele Projekte";
 				Error_InvalidConfig = "Ungültige Konfiguration";
@@ -383,8 +383,8 @@ namespace de.norrilin.welsalor
 				// This text ends with "for project" so that the caller can append the project
 				// name.
 				Error_ServerReScanFailed = "Server rescan failed for project";
-				Error_RelayserverUnableSetIdentifier = "Failed to connect to relay service";
-				Error_UnableConnectRelayserver = "Unable to send machine identifier to relay service";
+				Error_UnableConnectRelayserver = "Failed to connect to relay service";
+				Error_RelayserverUnableSetIdentifier = "Unable to send machine identifier to relay service";
 				Error_QRCodeScanFailed = "Failed to scan the QR code";
 				Error_TooManyProjects = "Too many projects";
 				Error_InvalidConfig = "Invalid configuration";
@@ -508,8 +508,8 @@ namespace de.norrilin.welsalor
 		public const string Error_NoWriteAccess = "Kein Schreibzugriff Rootpath";
 		public const string Error_FailedScheduleJob = "Fehler beim Planen der Sync-Jobs";
 		public const string Error_ServerReScanFailed = "Server Rescan gescheitert für Projekt";
-		public const string Error_RelayserverUnableSetIdentifier = "Verbindung mit Relay-Service gescheitert";
-		public const string Error_UnableConnectRelayserver = "Kann Maschinen-Kennung nicht an Relay-Service senden";
+		public const string Error_UnableConnectRelayserver = "Verbindung mit Relay-Service gescheitert";
+		public const string Error_RelayserverUnableSetIdentifier = "Kann Maschinen-Kennung nicht an Relay-Service senden";
 		public const string Error_QRCodeScanFailed = "Fehler beim Scannen des QR-Codes";
 		public const string Error_TooManyProjects = "Zu viele Projekte";
 		public const string Error_InvalidConfig = "Ungültige Konfiguration";
@@ -631,8 +631,8 @@ namespace de.norrilin.welsalor
 		public const string Error_NoWriteAccess = "No write access rootpath";
 		public const string Error_FailedScheduleJob = "Failed to schedule the sync jobs";
 		public const string Error_ServerReScanFailed = "Server rescan failed for project";
-		public const string Error_RelayserverUnableSetIdentifier = "Failed to connect to relay service";
-		public const string Error_UnableConnectRelayserver = "Unable to send machine identifier to relay service";
+		public const string Error_UnableConnectRelayserver = "Failed to connect to relay service";
+		public const string Error_RelayserverUnableSetIdentifier = "Unable to send machine identifier to relay service";
 		public const string Error_QRCodeScanFailed = "Failed to scan the QR code";
 		public const string Error_TooManyProjects = "Too many projects";
 		public const string Error_InvalidConfig = "Invalid configuration";
