@@ -133,18 +133,18 @@ namespace de.norrilin.welsalor
                 if (DocumentXML.CreateNewFile(XMLFilename, "Documents"))
                 {
                     i = 0;
-                    string Path = "";
+                    string NodeName = "";
                     if (DocumentList.Count > 0)
                     {
                         do
                         {
                             DocumentData templateData = DocumentList.ElementAt(i);
-                            Path = string.Format("File_{0:0}", i + 1);
-                            if (DocumentXML.InsertNode(2, Path, "Documents", "", "", "", ""))
+                            NodeName = string.Format("File_{0:0}", i + 1);
+                            if (DocumentXML.InsertNode(2, NodeName, "Documents", "", "", "", ""))
                             {
-                                DocumentXML.InsertStringValue(2, "FullFilename", templateData.FullFilename, "Documents", Path, "", "", "");
-                                DocumentXML.InsertStringValue(2, "Filename", templateData.FileName, "Documents", Path, "", "", "");
-                                DocumentXML.InsertStringValue(2, "Uri", templateData.Uri, "Documents", Path, "", "", "");
+                                DocumentXML.InsertStringValue(2, "FullFilename", templateData.FullFilename, "Documents", NodeName, "", "", "");
+                                DocumentXML.InsertStringValue(2, "Filename", templateData.FileName, "Documents", NodeName, "", "", "");
+                                DocumentXML.InsertStringValue(2, "Uri", templateData.Uri, "Documents", NodeName, "", "", "");
                             }
                             i++;
                         }
@@ -285,18 +285,18 @@ namespace de.norrilin.welsalor
                 if (DocumentXML.CreateNewFile(XMLFilename, "Documents"))
                 {
                     i = 0;
-                    string Path = "";
+                    string NodeName = "";
                     if (DocumentList.Count > 0)
                     {
                         do
                         {
                             templateData = DocumentList.ElementAt(i);
-                            Path = string.Format("File_{0:0}", i + 1);
-                            if (DocumentXML.InsertNode(2, Path, "Documents", "", "", "", ""))
+                            NodeName = string.Format("File_{0:0}", i + 1);
+                            if (DocumentXML.InsertNode(2, NodeName, "Documents", "", "", "", ""))
                             {
-                                DocumentXML.InsertStringValue(2, "FullFilename", templateData.FullFilename, "Documents", Path, "", "", "");
-                                DocumentXML.InsertStringValue(2, "Filename", templateData.FileName, "Documents", Path, "", "", "");
-                                DocumentXML.InsertStringValue(2, "Uri", templateData.Uri, "Documents", Path, "", "", "");
+                                DocumentXML.InsertStringValue(2, "FullFilename", templateData.FullFilename, "Documents", NodeName, "", "", "");
+                                DocumentXML.InsertStringValue(2, "Filename", templateData.FileName, "Documents", NodeName, "", "", "");
+                                DocumentXML.InsertStringValue(2, "Uri", templateData.Uri, "Documents", NodeName, "", "", "");
                             }
                             i++;
                         }
@@ -472,18 +472,18 @@ namespace de.norrilin.welsalor
                 if (DocumentXML.CreateNewFile(XMLFilename, "Documents"))
                 {
                     i = 0;
-                    string Path = "";
+                    string NodeName = "";
                     // The list has at least one entry here, because one was just added, so the
                     // loop runs at least once.
                     do
                     {
                         templateData = DocumentList.ElementAt(i);
-                        Path = string.Format("File_{0:0}", i + 1);
-                        if (DocumentXML.InsertNode(2, Path, "Documents", "", "", "", ""))
+                        NodeName = string.Format("File_{0:0}", i + 1);
+                        if (DocumentXML.InsertNode(2, NodeName, "Documents", "", "", "", ""))
                         {
-                            DocumentXML.InsertStringValue(2, "FullFilename", templateData.FullFilename, "Documents", Path, "", "", "");
-                            DocumentXML.InsertStringValue(2, "Filename", templateData.FileName, "Documents", Path, "", "", "");
-                            DocumentXML.InsertStringValue(2, "Uri", templateData.Uri, "Documents", Path, "", "", "");
+                            DocumentXML.InsertStringValue(2, "FullFilename", templateData.FullFilename, "Documents", NodeName, "", "", "");
+                            DocumentXML.InsertStringValue(2, "Filename", templateData.FileName, "Documents", NodeName, "", "", "");
+                            DocumentXML.InsertStringValue(2, "Uri", templateData.Uri, "Documents", NodeName, "", "", "");
                         }
                         i++;
                     }
