@@ -419,7 +419,7 @@ public class CAES
     public void DecryptFile(string SourceFilename, string DestinationFilename, byte[] keybytes)
     {
         byte[] buffer = new byte[1024];
-        byte[] encryptbuffer = new byte[1024];
+        byte[] decryptbuffer = new byte[1024];
         System.IO.Stream fileStreamin = null;
         System.IO.Stream fileStreamout = null;
         ushort DataLength = 0;
@@ -443,13 +443,13 @@ public class CAES
                         DatasizeReconstructed = 0;
                         size = (ushort)fileStreamin.Read(buffer, 0, 16);
 
-                        byte[] encryptHeader = Decrypt(buffer, size, ref DataLength);
+                        byte[] decryptHeader = Decrypt(buffer, size, ref DataLength);
 
                         byte[] HeaderSize = new byte[8];
 
                         for (int i = 0; i < 8; i++)
                         {
-                            HeaderSize[i] = encryptHeader[i];
+                            HeaderSize[i] = decryptHeader[i];
                         }
 
                         Datasize = BitConverter.ToUInt64(HeaderSize);
@@ -458,12 +458,12 @@ public class CAES
                             size = (ushort)fileStreamin.Read(buffer, 0, 1024);
                             if (size > 0)
                             {
-                                encryptbuffer = Decrypt(buffer, size, ref DataLength);
+                                decryptbuffer = Decrypt(buffer, size, ref DataLength);
                                 if ((DatasizeReconstructed + DataLength) > Datasize)
                                 {
                                     DataLength = (ushort)(Datasize - DatasizeReconstructed);
                                 }
-                                binWriter.Write(encryptbuffer, 0, DataLength);
+                                binWriter.Write(decryptbuffer, 0, DataLength);
                                 DatasizeReconstructed += DataLength;
                             }
                         } while (size > 0);
