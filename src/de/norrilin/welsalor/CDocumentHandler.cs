@@ -454,15 +454,15 @@ namespace de.norrilin.welsalor
                     ContentValues values = new ContentValues();
                     ContentResolver resolver = AppContext.ContentResolver;
 
-                    values.Put("title", Filename);
-                    values.Put("_size", FileLength);
-                    values.Put("_display_name", Filename);
+                    values.Put(MediaStore.IMediaColumns.Title, Filename);
+                    values.Put(MediaStore.IMediaColumns.Size, FileLength);
+                    values.Put(MediaStore.IMediaColumns.DisplayName, Filename);
                     int ProjectRootPathLength = Konfiguration.OperationalData.StorageDirectoryProjects.Length;
                     // Takes the folder between the project root and the file name. Example: root
                     // "/p" (length 2) and file "/p/a/b.txt" with name "b.txt" give Substring(3,
                     // 10-3-6) = "a". A file directly in the root gives length 0, an empty folder.
                     string Path = FullFilename.Substring(ProjectRootPathLength + 1, Math.Max(0, (FullFilename.Length - (ProjectRootPathLength + 1)) - ((Filename.Length + 1))));
-                    values.Put("relative_path", "Download/JASC/" + Path);
+                    values.Put(MediaStore.IMediaColumns.RelativePath, "Download/JASC/" + Path);
 
 
                     try
