@@ -89,7 +89,9 @@ namespace Android.App
         public void PerformRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { Phone.AsUi(() => OnRequestPermissionsResult(requestCode, permissions, grantResults)); }
         public void PerformActivityResult(int requestCode, Result resultCode, Intent data) { Phone.AsUi(() => OnActivityResult(requestCode, resultCode, data)); }
 
-        public void RunOnUiThread(Action action) { Phone.OnUi(action); }
+        // A post from an activity of an ended process (an earlier Reset) is dropped: that process is gone.
+        readonly int process = Phone.Process;
+        public void RunOnUiThread(Action action) { if (process == Phone.Process) Phone.OnUi(action); }
 
         public void SetContentView(int layoutResID) { SetContentView(new Android.Views.LayoutInflater(this).Inflate(layoutResID, null, false)); }
 

@@ -8,7 +8,8 @@
 //   Start(home)                    the phone's storage is folder `home`; loads the permission store
 //                                  and MediaStore rows kept there; the calling thread is the UI thread;
 //                                  the .NET culture becomes the Locale's
-//   Reset()                        forgets all process-wide state (WorkManager, AppCenter, queue, ...)
+//   Reset()                        forgets all process-wide state (WorkManager, AppCenter, queue, ...);
+//                                  a new app process: posts from the activities of earlier ones are dropped
 //   IsGranted(p) / SetGranted(p,b) permission store (file <home>/.phone/permissions); a permission
 //                                  that this SDK level lacks (Exists(p)) is never granted
 //   Post(a) / RunUntilIdle(ms)     UI queue: RunOnUiThread posts, RunUntilIdle runs it (optionally
@@ -84,6 +85,9 @@ namespace Android.StandIn
         static Action<string> pickAnswer;
         static Action<string> scanAnswer;
 
+        /// <summary>Counts the app's processes: each Reset starts a new one.</summary>
+        internal static int Process;
+
         static Phone() { Reset(); }
 
         /// <summary>Forgets all process-wide state and sets the defaults again.</summary>
@@ -91,6 +95,7 @@ namespace Android.StandIn
         {
             lock (gate)
             {
+                Process++;
                 Home = null; PackageName = "de.norrilin.welsalor"; Locale = "en_US"; Sdk = 33; BatteryLevel = 100;
                 DisplayWidth = 1080; DisplayHeight = 2000; Model = "Stand-in phone";
                 while (queue.TryDequeue(out _)) { }
